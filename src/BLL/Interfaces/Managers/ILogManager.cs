@@ -1,0 +1,6 @@
+namespace Dashboard.Backend.BLL.Interfaces.Managers
+{
+    public interface ILogManager
+    {
+    }
+}

@@ -1,0 +1,38 @@
+using Dashboard.Backend.DAL.Entity;
+using Microsoft.EntityFrameworkCore;
+using Stubs.SqlServer;
+
+namespace Dashboard.Backend.DAL.Data.Services
+{
+    /// <summary>
+    /// The database. Controllers also create it with <c>new DashboardContext()</c>, so it reads the
+    /// connection string that Program sets once at start.
+    /// </summary>
+    public class DashboardContext : DbContext
+    {
+        public static string ConnectionString { get; set; }
+
+        public DashboardContext()
+        {
+        }
+
+        public DashboardContext(DbContextOptions<DashboardContext> options) : base(options)
+        {
+        }
+
+        public DbSet<User> Users { get; set; }
+        public DbSet<Role> Roles { get; set; }
+        public DbSet<UserRole> UserRoles { get; set; }
+        public DbSet<OperationClaim> OperationClaims { get; set; }
+        public DbSet<RoleOperationClaim> RoleOperationClaims { get; set; }
+        public DbSet<Setting> Settings { get; set; }
+
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+        {
+            if (!optionsBuilder.IsConfigured)
+            {
+                optionsBuilder.UseSqlite(ConnectionString).AddInterceptors(new SqlServerToSqliteInterceptor());
+            }
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using Dashboard.Backend.BLL.Security.Hashing;
+using Dashboard.Backend.DAL.Entity;
+
+namespace Dashboard.Backend.DAL.Data.Services
+{
+    /// <summary>
+    /// What a first start needs: one operation claim per "Permissions:NNN" policy in the
+    /// controllers, the roles the code names, and one admin user holding all of them.
+    /// </summary>
+    public static class DashboardSeed
+    {
+        private static readonly int[] PermissionIds =
+        {
+            200, 201, 202, 204, 250, 251, 252, 253, 300, 400, 401, 402, 403, 404, 405, 406, 407,
+            500, 501, 502, 503, 504, 550, 551, 552, 553, 554, 555, 600, 601, 602, 604, 605, 606, 607,
+            700, 701, 702, 703, 800, 1000, 1001, 1002
+        };
+
+        public static void Seed(DashboardContext context, string adminEmail, string adminPassword)
+        {
+            if (context.Users.Any())
+            {
+                return;
+            }
+
+            context.OperationClaims.AddRange(PermissionIds.Select(id => new OperationClaim { OC_ID = id, OC_Name = "Permissions:" + id }));
+            var roles = new[] { new Role { ROL_Name = "SystemAdmin" }, new Role { ROL_Name = "Admin" } };
+            foreach (var role in roles)
+            {
+                role.RoleOperationClaims.AddRange(PermissionIds.Select(id => new RoleOperationClaim { ROC_OperationClaimID = id }));
+            }
+
+            HashingHelper.CreatePasswordHash(adminPassword, out var hash, out var salt);
+            var admin = new User
+            {
+                USR_Email = adminEmail,
+                USR_PasswordHash = hash,
+                USR_PasswordSalt = salt,
+                USR_Status = true,
+                USR_Type = 2,
+                USR_UsePublish = true
+            };
+            admin.UserRoles.AddRange(roles.Select(role => new UserRole { Role = role }));
+            context.Users.Add(admin);
+            context.SaveChanges();
+        }
+    }
+}

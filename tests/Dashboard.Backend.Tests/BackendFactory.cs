@@ -1,0 +1,103 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json.Nodes;
+using Dashboard.Backend.DAL.Data.Services;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Stubs;
+
+namespace Dashboard.Backend.Tests
+{
+    /// <summary>
+    /// The real Program on its own database file, with the stand-in (stubs/StandIn) on a free port
+    /// for the captcha.
+    /// </summary>
+    public class BackendFactory : WebApplicationFactory<Program>
+    {
+        public const string AdminEmail = "admin@dashboard.local";
+        public const string AdminPassword = "Admin123!";
+
+        private readonly string _databasePath = Path.Combine(Path.GetTempPath(), $"dashboard-test-{Guid.NewGuid():N}.db");
+        private readonly WebApplication _standIn;
+
+        public string StandInUrl { get; }
+
+        public BackendFactory()
+        {
+            _standIn = StandInApp.Create(new[] { "--urls", "http://127.0.0.1:0", "--Captcha:Secret", "local-captcha-secret" });
+            _standIn.StartAsync().Wait();
+            StandInUrl = _standIn.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
+        }
+
+        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        {
+            builder.UseSetting("ConnectionStrings:DashboardContext", $"Data Source={_databasePath}");
+            builder.UseSetting("Captcha:VerifyUrl", StandInUrl + "/recaptcha/api/siteverify");
+        }
+
+        public HttpClient Client(string? token = null)
+        {
+            var client = CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = new Uri("https://localhost"), HandleCookies = false });
+            if (token != null)
+            {
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            }
+            return client;
+        }
+
+        public async Task<string> CaptchaToken()
+        {
+            using var client = new HttpClient();
+            var answer = await client.PostAsync(StandInUrl + "/captcha/token", null);
+            return JsonNode.Parse(await answer.Content.ReadAsStringAsync())!["token"]!.GetValue<string>();
+        }
+
+        public async Task<HttpResponseMessage> Login(string email, string password, bool withCaptcha = true)
+        {
+            var recaptcha = withCaptcha ? await CaptchaToken() : null;
+            return await Client().PostAsJsonAsync("/auth/login", new { email, password, recaptcha });
+        }
+
+        public async Task<string> Token(string email = AdminEmail, string password = AdminPassword)
+        {
+            return (await Json(await Login(email, password)))["data"]!["token"]!.GetValue<string>();
+        }
+
+        public static async Task<JsonNode> Json(HttpResponseMessage response)
+        {
+            return JsonNode.Parse(await response.Content.ReadAsStringAsync())!;
+        }
+
+        public static string? RefreshCookie(HttpResponseMessage response)
+        {
+            return response.Headers.TryGetValues("Set-Cookie", out var cookies)
+                ? cookies.Where(c => c.StartsWith("refreshToken=")).Select(c => Uri.UnescapeDataString(c.Split(';')[0].Substring("refreshToken=".Length))).FirstOrDefault()
+                : null;
+        }
+
+        public void Database(Action<DashboardContext> change)
+        {
+            using var scope = Services.CreateScope();
+            var context = scope.ServiceProvider.GetRequiredService<DashboardContext>();
+            change(context);
+            context.SaveChanges();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            _standIn.StopAsync().Wait();
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            File.Delete(_databasePath);
+        }
+    }
+
+    [CollectionDefinition("backend")]
+    public class BackendCollection : ICollectionFixture<BackendFactory>
+    {
+    }
+}
