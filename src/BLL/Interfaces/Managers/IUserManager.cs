@@ -1,4 +1,7 @@
+using Dashboard.Backend.BLL.DTO.Dashboard.Auth;
+using Dashboard.Backend.BLL.DTO.Request.Auth;
 using Dashboard.Backend.BLL.DTO.Response;
+using Dashboard.Backend.BLL.DTO.Response.Auth;
 using Dashboard.Backend.BLL.Security.Jwt;
 using Dashboard.Backend.DAL.Entity;
 
@@ -17,5 +20,12 @@ namespace Dashboard.Backend.BLL.Interfaces.Managers
         /// replaces the stored one.
         /// </summary>
         AccessToken CreateAccessToken(User user);
+
+        GenericResponse<List<UserDto>> GetList(int currentUserId);
+        GenericResponse<List<ClaimDto>> GetClaimList(int currentUserId);
+        Task<GenericResponse<UserDetailDto>> GetUserByIdAsync(int id, int currentUserId);
+        Task<GenericResponse<object>> AddUserAsync(UserAddRequest request, int currentUserId, HttpRequest httpRequest);
+        Task<GenericResponse<object>> EditUserAsync(UserDetailDto userDto, int currentUserId, HttpRequest httpRequest);
+        Task<GenericResponse<object>> DeleteUserAsync(int userId, int currentUserId, HttpRequest httpRequest);
     }
 }

@@ -26,6 +26,7 @@ namespace Dashboard.Backend.DAL.Data.Services
         public DbSet<OperationClaim> OperationClaims { get; set; }
         public DbSet<RoleOperationClaim> RoleOperationClaims { get; set; }
         public DbSet<Setting> Settings { get; set; }
+        public DbSet<Log> Logs { get; set; }
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
