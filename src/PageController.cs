@@ -476,7 +476,7 @@ namespace Dashboard.Backend.Controllers
                     {
                         componentIndex++;
                         var parsedComponentID = 0;
-                        if (!int.TryParse(ComponentID, out parsedComponentID))
+                        if (!int.TryParse(ComponentID, out parsedComponentID) && !components.Any(t => t.COM_Slug == ComponentID))
                         {
                             response.success = true;
                             response.message = "Sayfa oluşturuldu. Fakat sayfa tipi bileşenleri eklenemedi";
@@ -487,7 +487,7 @@ namespace Dashboard.Backend.Controllers
                         PageComponent PageComp = new PageComponent();
 
                         // ParentID 0 olan componentleri ekliyoruz. Aynı zamanda tüm componentleri veritabanına kayıt ediyoruz.
-                        var component = components.FirstOrDefault(t => t.COM_ID == parsedComponentID);
+                        var component = components.FirstOrDefault(t => t.COM_ID == parsedComponentID || t.COM_Slug == ComponentID);
                         if(component == null)
                         {
                             response.success = true;
@@ -586,6 +586,7 @@ namespace Dashboard.Backend.Controllers
                 }
 
                 PageViewModel vm = new PageViewModel();
+                if (page.ParentId == 0) page.ParentId = null;
                 vm.Page = _PageService.GetById(page.Id).Data;
                 var oldValue = vm.Page;
 
@@ -609,14 +610,14 @@ namespace Dashboard.Backend.Controllers
                 if (!string.IsNullOrEmpty(page.OnlineDate))
                 {
                     var dateSplit = page.OnlineDate.Split('.').ToList();
-                    vm.Page.PAG_OnlineDate = new DateTime(int.Parse(dateSplit[0].Split(' ').FirstOrDefault()), int.Parse(dateSplit[1].Split(' ').FirstOrDefault()), int.Parse(dateSplit[2].Split(' ').FirstOrDefault()));
+                    vm.Page.PAG_OnlineDate = new DateTime(int.Parse(dateSplit[2].Split(' ').FirstOrDefault()), int.Parse(dateSplit[1].Split(' ').FirstOrDefault()), int.Parse(dateSplit[0].Split(' ').FirstOrDefault()));
                 }
 
                 vm.Page.PAG_OfflineDate = null;
                 if (!string.IsNullOrEmpty(page.OfflineDate))
                 {
                     var dateSplit = page.OfflineDate.Split('.').ToList();
-                    vm.Page.PAG_OfflineDate = new DateTime(int.Parse(dateSplit[0].Split(' ').FirstOrDefault()), int.Parse(dateSplit[1].Split(' ').FirstOrDefault()), int.Parse(dateSplit[2].Split(' ').FirstOrDefault()));
+                    vm.Page.PAG_OfflineDate = new DateTime(int.Parse(dateSplit[2].Split(' ').FirstOrDefault()), int.Parse(dateSplit[1].Split(' ').FirstOrDefault()), int.Parse(dateSplit[0].Split(' ').FirstOrDefault()));
                 }
 
                 vm.Page.PAG_Status = page.Status;

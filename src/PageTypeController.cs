@@ -1,5 +1,6 @@
 using AutoMapper;
 using Dashboard.Backend.BLL;
+using Constant = Dashboard.Backend.BLL.Constant;
 using Dashboard.Backend.BLL.DTO.Operation;
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Managers;
@@ -126,6 +127,8 @@ namespace Dashboard.Backend.Controllers
                 // dto.PGT_ID is read after Add, so the log gets whatever id Add left on the
                 // entity.
                 _logService.AddLog(currentUser.data.ToString(), "PGT_PAGE_TYPE", "ADD", dto.PGT_ID, true, LogType.PAGE_TYPE, ip, null, dto);
+                response.success = true;
+                response.data = _mapper.Map<PageType, PageTypeDto>(dto);
             }
             catch (Exception ex)
             {

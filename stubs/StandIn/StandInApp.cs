@@ -1,7 +1,12 @@
-// Stand-in for hosts that can't be had here (DESIGN.md): the reCAPTCHA verify endpoint. It issues
-// tokens (POST /captcha/token) and verifies each one once against its secret, the setting
-// Captcha:Secret (POST /recaptcha/api/siteverify, form fields secret and response).
+// Stand-in for hosts that can't be had here (DESIGN.md), one small program for all of them, with
+// its settings in standin.json:
+// - the reCAPTCHA verify endpoint: issues tokens (POST /captcha/token) and verifies each one once
+//   against Captcha:Secret (POST /recaptcha/api/siteverify, form fields secret and response);
+// - the public site: its cache server (GET /cache/clear, /cache/clear-page-cache, with the token
+//   Site:CacheToken or basic auth) and its front end (/api/clear-cache, /clear-cache, with the
+//   secret Site:FeSecret). It keeps every call it gets; GET /site/calls lists them.
 using System.Collections.Concurrent;
+using System.Text;
 
 namespace Stubs
 {
@@ -9,8 +14,13 @@ namespace Stubs
     {
         public static WebApplication Create(string[] args)
         {
-            var app = WebApplication.CreateBuilder(args).Build();
+            var builder = WebApplication.CreateBuilder(args);
+            builder.Configuration.AddJsonFile(Path.Combine(AppContext.BaseDirectory, "standin.json"), optional: true);
+            builder.Configuration.AddCommandLine(args);
+            var app = builder.Build();
+            var config = app.Configuration;
             var captchaTokens = new ConcurrentDictionary<string, bool>();
+            var siteCalls = new ConcurrentQueue<string>();
 
             app.MapPost("/captcha/token", () =>
             {
@@ -22,9 +32,33 @@ namespace Stubs
             app.MapPost("/recaptcha/api/siteverify", async (HttpRequest request) =>
             {
                 var form = await request.ReadFormAsync();
-                var success = form["secret"] == app.Configuration["Captcha:Secret"] && captchaTokens.TryRemove(form["response"].ToString(), out _);
+                var success = form["secret"] == config["Captcha:Secret"] && captchaTokens.TryRemove(form["response"].ToString(), out _);
                 return new { success };
             });
+
+            IResult Site(HttpRequest request, bool allowed)
+            {
+                siteCalls.Enqueue($"{request.Method} {request.Path}{request.QueryString}");
+                return allowed
+                    ? Results.Json(new { success = true, message = "Önbellek temizlendi", data = (object)null })
+                    : Results.Json(new { success = false, message = "Yetkisiz", data = (object)null }, statusCode: 401);
+            }
+
+            bool BasicAuth(HttpRequest request)
+            {
+                var expected = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{config["Site:BasicAuthUsername"]}:{config["Site:BasicAuthPassword"]}"));
+                return request.Headers.Authorization.ToString() == "Basic " + expected;
+            }
+
+            foreach (var path in new[] { "/cache/clear", "/cache/clear-page-cache" })
+            {
+                app.MapGet(path, (HttpRequest request) => Site(request, request.Query["token"] == config["Site:CacheToken"] || BasicAuth(request)));
+            }
+            foreach (var path in new[] { "/api/clear-cache", "/clear-cache" })
+            {
+                app.MapMethods(path, new[] { "GET", "POST" }, (HttpRequest request) => Site(request, request.Query["secret"] == config["Site:FeSecret"] || BasicAuth(request)));
+            }
+            app.MapGet("/site/calls", () => siteCalls.ToArray());
 
             return app;
         }

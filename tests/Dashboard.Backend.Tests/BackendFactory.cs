@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Dashboard.Backend.DAL.Data.Services;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
@@ -28,7 +29,7 @@ namespace Dashboard.Backend.Tests
 
         public BackendFactory()
         {
-            _standIn = StandInApp.Create(new[] { "--urls", "http://127.0.0.1:0", "--Captcha:Secret", "local-captcha-secret" });
+            _standIn = StandInApp.Create(new[] { "--urls", "http://127.0.0.1:0" });
             _standIn.StartAsync().Wait();
             StandInUrl = _standIn.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
         }
@@ -37,6 +38,12 @@ namespace Dashboard.Backend.Tests
         {
             builder.UseSetting("ConnectionStrings:DashboardContext", $"Data Source={_databasePath}");
             builder.UseSetting("Captcha:VerifyUrl", StandInUrl + "/recaptcha/api/siteverify");
+            foreach (var key in new[] { "UiDomain", "BaseConfig:UiDomain", "BaseConfig:CacheClearUrl", "BaseConfig:CacheClearUrlProd", "BaseConfig:CacheClearFEUrl" })
+            {
+                builder.UseSetting(key, StandInUrl);
+            }
+            // The test server leaves the client address empty; a real server always has one.
+            builder.ConfigureServices(services => services.AddSingleton<IStartupFilter>(new RemoteAddressFilter()));
         }
 
         public HttpClient Client(string? token = null)
@@ -72,6 +79,10 @@ namespace Dashboard.Backend.Tests
             return JsonNode.Parse(await response.Content.ReadAsStringAsync())!;
         }
 
+        public static async Task<JsonNode> Post(HttpClient client, string path, object body) => await Json(await client.PostAsJsonAsync(path, body));
+
+        public static async Task<JsonNode> Get(HttpClient client, string path) => await Json(await client.GetAsync(path));
+
         public static string? RefreshCookie(HttpResponseMessage response)
         {
             return response.Headers.TryGetValues("Set-Cookie", out var cookies)
@@ -94,6 +105,19 @@ namespace Dashboard.Backend.Tests
             Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             File.Delete(_databasePath);
         }
+    }
+
+    internal class RemoteAddressFilter : IStartupFilter
+    {
+        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
+        {
+            app.Use((context, nextMiddleware) =>
+            {
+                context.Connection.RemoteIpAddress ??= System.Net.IPAddress.Loopback;
+                return nextMiddleware();
+            });
+            next(app);
+        };
     }
 
     [CollectionDefinition("backend")]

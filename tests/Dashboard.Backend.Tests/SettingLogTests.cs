@@ -16,9 +16,6 @@ namespace Dashboard.Backend.Tests
             _factory = factory;
         }
 
-        private static async Task<JsonNode> Post(HttpClient client, string path, object body) => await Json(await client.PostAsJsonAsync(path, body));
-
-        private static async Task<JsonNode> Get(HttpClient client, string path) => await Json(await client.GetAsync(path));
 
         private string StoredValue(int id)
         {

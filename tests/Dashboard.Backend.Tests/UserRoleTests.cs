@@ -15,9 +15,6 @@ namespace Dashboard.Backend.Tests
             _factory = factory;
         }
 
-        private async Task<JsonNode> Post(HttpClient client, string path, object body) => await Json(await client.PostAsJsonAsync(path, body));
-
-        private static async Task<JsonNode> Get(HttpClient client, string path) => await Json(await client.GetAsync(path));
 
         [Fact]
         public async Task Roles_AddReadEditDelete()

@@ -22,7 +22,9 @@ namespace Dashboard.Backend.BLL.Managers
                 UserCount = await _context.Users.CountAsync(),
                 RoleCount = await _context.Roles.CountAsync(),
                 SettingCount = await _context.Settings.CountAsync(),
-                LogCount = await _context.Logs.CountAsync()
+                LogCount = await _context.Logs.CountAsync(),
+                PageCount = await _context.Pages.CountAsync(p => p.PAG_Status != -1),
+                PublishedPageCount = await _context.Pages.CountAsync(p => p.PAG_Status != -1 && p.PAG_PublishStatus == 1)
             };
             return new GenericResponse<object> { success = true, data = info };
         }

@@ -7,5 +7,8 @@ namespace Dashboard.Backend.BLL.Resource
         public int RoleCount { get; set; }
         public int SettingCount { get; set; }
         public int LogCount { get; set; }
+        /// <summary>Pages that are not deleted.</summary>
+        public int PageCount { get; set; }
+        public int PublishedPageCount { get; set; }
     }
 }

@@ -2,8 +2,11 @@ using AutoMapper;
 using Dashboard.Backend.BLL.DTO.Dashboard.Auth;
 using Dashboard.Backend.BLL.DTO.Response.Auth;
 using Dashboard.Backend.DAL.DTO.Log;
+using Dashboard.Backend.DAL.DTO.Page;
+using Dashboard.Backend.DAL.DTO.PageType;
 using Dashboard.Backend.DAL.DTO.Setting;
 using Dashboard.Backend.DAL.Entity;
+using Newtonsoft.Json;
 
 namespace Dashboard.Backend.BLL.Mapping.AutoMapper
 {
@@ -51,6 +54,46 @@ namespace Dashboard.Backend.BLL.Mapping.AutoMapper
                 .ForMember(d => d.DataAssosiated, o => o.MapFrom(s => s.LOG_DataAssosiated))
                 .ForMember(d => d.ParentId, o => o.MapFrom(s => s.LOG_ParentID))
                 .ForMember(d => d.Date, o => o.MapFrom(s => s.LOG_Date));
+
+            // Dates go out in the "dd.MM.yyyy" form that Add and Edit read back.
+            CreateMap<Page, PageDto>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.PAG_ID))
+                .ForMember(d => d.Title, o => o.MapFrom(s => s.PAG_Title))
+                .ForMember(d => d.Slug, o => o.MapFrom(s => s.PAG_Slug))
+                .ForMember(d => d.ParentId, o => o.MapFrom(s => s.PAG_ParentID))
+                .ForMember(d => d.SitemapParentId, o => o.Ignore())
+                .ForMember(d => d.TypeId, o => o.MapFrom(s => s.PAG_TypeID))
+                .ForMember(d => d.TypeName, o => o.MapFrom(s => s.PAG_TypeName))
+                .ForMember(d => d.OnlineDate, o => o.MapFrom(s => s.PAG_OnlineDate == null ? null : s.PAG_OnlineDate.Value.ToString("dd.MM.yyyy")))
+                .ForMember(d => d.OfflineDate, o => o.MapFrom(s => s.PAG_OfflineDate == null ? null : s.PAG_OfflineDate.Value.ToString("dd.MM.yyyy")))
+                .ForMember(d => d.Status, o => o.MapFrom(s => s.PAG_Status))
+                .ForMember(d => d.PublishStatus, o => o.MapFrom(s => s.PAG_PublishStatus))
+                .ForMember(d => d.Order, o => o.MapFrom(s => s.PAG_Order))
+                .ForMember(d => d.Lang, o => o.MapFrom(s => s.PAG_Lang))
+                .ForMember(d => d.Description, o => o.MapFrom(s => s.PAG_Metadescription))
+                .ForMember(d => d.MetaTag, o => o.MapFrom(s => s.PAG_Metatag))
+                .ForMember(d => d.MetaTitle, o => o.MapFrom(s => s.PAG_Metatitle))
+                .ForMember(d => d.ExtraMetaTag, o => o.Ignore())
+                .ForMember(d => d.CssClass, o => o.MapFrom(s => s.PAG_CssClass))
+                .ForMember(d => d.RedirectUrl, o => o.MapFrom(s => s.PAG_RedirectUrl))
+                .ForMember(d => d.RedirectStatusCode, o => o.MapFrom(s => s.PAG_RedirectStatusCode))
+                .ForMember(d => d.ShowInSearch, o => o.MapFrom(s => s.PAG_ShowInSearch))
+                .ForMember(d => d.ShowInSitemap, o => o.MapFrom(s => s.PAG_ShowInSitemap))
+                .ForMember(d => d.MetaIndex, o => o.MapFrom(s => s.PAG_MetaIndex))
+                .ForMember(d => d.MetaFollow, o => o.MapFrom(s => s.PAG_MetaFollow))
+                .ForMember(d => d.Languages, o => o.MapFrom(s => JsonConvert.DeserializeObject<List<Language>>(s.PAG_Language ?? "[]")))
+                .ForMember(d => d.Language, o => o.Ignore())
+                .ForMember(d => d.Preview, o => o.MapFrom(s => s.Preview));
+
+            CreateMap<PageType, PageTypeDto>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.PGT_ID))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.PGT_Name))
+                .ForMember(d => d.Components, o => o.MapFrom(s => s.PGT_Components))
+                .ForMember(d => d.Slug, o => o.MapFrom(s => s.PGT_Slug))
+                .ForMember(d => d.Status, o => o.MapFrom(s => s.PGT_Status))
+                .ForMember(d => d.HasSubPage, o => o.MapFrom(s => s.PGT_HasSubPage))
+                .ForMember(d => d.CssClass, o => o.MapFrom(s => s.PGT_CssClass))
+                .ReverseMap();
         }
     }
 }

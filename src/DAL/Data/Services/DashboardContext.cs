@@ -27,6 +27,13 @@ namespace Dashboard.Backend.DAL.Data.Services
         public DbSet<RoleOperationClaim> RoleOperationClaims { get; set; }
         public DbSet<Setting> Settings { get; set; }
         public DbSet<Log> Logs { get; set; }
+        public DbSet<Page> Pages { get; set; }
+        public DbSet<PageType> PageTypes { get; set; }
+        public DbSet<Container> Containers { get; set; }
+        public DbSet<PageComponent> PageComponents { get; set; }
+        public DbSet<Component> Components { get; set; }
+        public DbSet<ComponentType> ComponentTypes { get; set; }
+        public DbSet<VRSVersion> Versions { get; set; }
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {

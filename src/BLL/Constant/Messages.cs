@@ -1,0 +1,13 @@
+namespace Dashboard.Backend.BLL.Constant
+{
+    public static class Messages
+    {
+        public const string RootPageTR = "Ana Sayfa";
+        public const string RootPageEn = "Home Page";
+        public const string ContentNotFound = "İçerik bulunamadı";
+        public const string Success = "İşlem başarıyla tamamlandı";
+        public const string Error = "İşlem sırasında bir hata oluştu";
+        public const string PageTypeUsing = "Bu sayfa tipi sayfalarda kullanıldığı için silinemez";
+        public const string Delete = "Silme işlemi başarılı";
+    }
+}

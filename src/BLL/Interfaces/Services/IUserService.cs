@@ -1,0 +1,6 @@
+namespace Dashboard.Backend.BLL.Interfaces.Services
+{
+    public interface IUserService
+    {
+    }
+}

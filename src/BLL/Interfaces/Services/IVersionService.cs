@@ -1,0 +1,18 @@
+using Dashboard.Backend.BLL.DTO.Response;
+using Dashboard.Backend.DAL.Entity;
+
+namespace Dashboard.Backend.BLL.Interfaces.Services
+{
+    public interface IVersionService
+    {
+        /// <summary>
+        /// Stores the next version of a page: a snapshot of it with its containers and components.
+        /// operation is the entity type (1: page), pcomId the source (0: an edit here, 1: a
+        /// publish), reason the note and tag the label.
+        /// </summary>
+        Task<ServiceResult<VRSVersion>> CreateVersionAsync(int operation, int pageId, int pcomId, int userId, string? reason, string? tag);
+        ServiceResult<List<VRSVersion>> GetVersionList(int entityType, int entityId);
+        ServiceResult<VRSVersion> GetVersionById(int id);
+        Task<ServiceResult<bool>> UpdateLabelAsync(int vrsId, string label);
+    }
+}

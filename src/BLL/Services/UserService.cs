@@ -1,0 +1,8 @@
+using Dashboard.Backend.BLL.Interfaces.Services;
+
+namespace Dashboard.Backend.BLL.Services
+{
+    public class UserService : IUserService
+    {
+    }
+}
