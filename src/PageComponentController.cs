@@ -205,7 +205,7 @@ namespace Dashboard.Backend.Controllers
             try
             {
                 var container = await _containerService.Get(x => x.CON_ID == containerId && x.CON_PageID == pageId);
-                if (container == null)
+                if (container?.Data == null)
                 {
                     response.success = false;
                     response.message = "Container not found";
@@ -436,6 +436,7 @@ namespace Dashboard.Backend.Controllers
                 PageComponent _comp = components.FirstOrDefault(t => t.PCOM_ID == component.id);
 
                 _comp.PCOM_Order = component.order;
+                _pageid = _comp.PCOM_PageID;
                 _pageComponentService.Update(_comp);
                 response.status = true;
 

@@ -15,7 +15,27 @@ namespace Dashboard.Backend.BLL.Services
 
         public ServiceResult<List<Component>> GetList(Expression<Func<Component, bool>>? predicate = null)
         {
-            return new ServiceResult<List<Component>> { Success = true, Data = Where(predicate) };
+            return new ServiceResult<List<Component>> { Success = true, Data = Where(predicate).OrderBy(c => c.COM_Order).ThenBy(c => c.COM_ID).ToList() };
         }
+
+        public ServiceResult<Component> GetById(int id) => GetByPredicate(c => c.COM_ID == id);
+
+        public ServiceResult<Component> GetByPredicate(Expression<Func<Component, bool>> predicate)
+        {
+            var component = Query.FirstOrDefault(predicate);
+            return component == null
+                ? new ServiceResult<Component> { Message = "Bileşen bulunamadı" }
+                : new ServiceResult<Component> { Success = true, Data = component };
+        }
+
+        public ServiceResult<Component> Add(Component component)
+        {
+            Insert(component);
+            return new ServiceResult<Component> { Success = true, Data = component };
+        }
+
+        public void Update(Component component) => Modify(component);
+
+        public void Delete(Component component) => Remove(component);
     }
 }

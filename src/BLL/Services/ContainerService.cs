@@ -26,5 +26,19 @@ namespace Dashboard.Backend.BLL.Services
         }
 
         public IEnumerable<Container> GetList(Expression<Func<Container, bool>> predicate) => Where(predicate);
+
+        public ServiceResult<Container> GetById(int id) => Get(c => c.CON_ID == id).Result;
+
+        public Task<ServiceResult<Container>> Get(Expression<Func<Container, bool>> predicate)
+        {
+            var container = Query.FirstOrDefault(predicate);
+            return Task.FromResult(container == null
+                ? new ServiceResult<Container> { Message = "Container bulunamadı" }
+                : new ServiceResult<Container> { Success = true, Data = container });
+        }
+
+        public void Update(Container container) => Modify(container);
+
+        public void Delete(Container container) => Remove(container);
     }
 }

@@ -4,6 +4,7 @@ using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
 using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
+using Microsoft.EntityFrameworkCore;
 
 namespace Dashboard.Backend.BLL.Services
 {
@@ -13,25 +14,46 @@ namespace Dashboard.Backend.BLL.Services
         {
         }
 
-        public void Add(PageComponent pageComponent) => Insert(pageComponent);
-
-        public ServiceResult<List<PageComponent>> GetList(Expression<Func<PageComponent, bool>>? predicate = null)
+        private List<PageComponent> Load(Expression<Func<PageComponent, bool>>? predicate)
         {
-            return new ServiceResult<List<PageComponent>> { Success = true, Data = Where(predicate) };
+            var query = Query.Include(p => p.PComponent).ThenInclude(c => c.ComponentType);
+            var pcoms = (predicate == null ? query : query.Where(predicate)).ToList();
+            var ids = pcoms.Select(p => (int?)p.PCOM_ID).ToList();
+            var children = Query.Where(p => ids.Contains(p.PCOM_ParentID)).ToList().ToLookup(p => p.PCOM_ParentID);
+            pcoms.ForEach(p => p.subPcoms = children[p.PCOM_ID].ToList());
+            return pcoms;
         }
 
-        public ServiceResult<List<T>> GetListWithType<T>(Expression<Func<PageComponent, bool>> predicate, Func<PageComponent, T> selector)
+        private static ServiceResult<PageComponent> One(PageComponent pcom)
         {
-            return new ServiceResult<List<T>> { Success = true, Data = Where(predicate).Select(selector).ToList() };
-        }
-
-        public ServiceResult<PageComponent> GetById(int id)
-        {
-            var pcom = Query.FirstOrDefault(p => p.PCOM_ID == id);
             return pcom == null
                 ? new ServiceResult<PageComponent> { Message = "Bileşen bulunamadı" }
                 : new ServiceResult<PageComponent> { Success = true, Data = pcom };
         }
+
+        public ServiceResult<PageComponent> Add(PageComponent pageComponent)
+        {
+            Insert(pageComponent);
+            return One(pageComponent);
+        }
+
+        public ServiceResult<List<PageComponent>> GetList(Expression<Func<PageComponent, bool>>? predicate = null)
+        {
+            return new ServiceResult<List<PageComponent>> { Success = true, Data = Load(predicate) };
+        }
+
+        public ServiceResult<List<T>> GetListWithType<T>(Expression<Func<PageComponent, bool>> predicate, Expression<Func<PageComponent, T>> selector)
+        {
+            return new ServiceResult<List<T>> { Success = true, Data = Query.Where(predicate).Select(selector).ToList() };
+        }
+
+        public ServiceResult<PageComponent> GetById(int id) => One(Load(p => p.PCOM_ID == id).FirstOrDefault());
+
+        public ServiceResult<PageComponent> GetByPredicate(Expression<Func<PageComponent, bool>> predicate) => One(Load(predicate).FirstOrDefault());
+
+        public ServiceResult<PageComponent> GetByPcomComponentId(int componentId) => One(Load(p => p.PCOM_ComponentID == componentId).FirstOrDefault());
+
+        public void Update(PageComponent pageComponent) => Modify(pageComponent);
 
         public void Delete(PageComponent pageComponent) => Remove(pageComponent);
     }

@@ -5,9 +5,10 @@ using Microsoft.EntityFrameworkCore;
 namespace Dashboard.Backend.DAL.Concrete
 {
     /// <summary>
-    /// Data access that the services share. Reads are not tracked, and each write is saved at once
-    /// and then forgotten, so a service call never trips over an entity that an earlier call of the
-    /// same request left in the context.
+    /// Data access that the services share. Reads are not tracked, and each write touches only the
+    /// entity given (not what its navigations hold), is saved at once and then forgotten, so a
+    /// service call never trips over an entity that an earlier call of the same request left in the
+    /// context.
     /// </summary>
     public abstract class EfEntityRepository<T> where T : class
     {
@@ -22,17 +23,17 @@ namespace Dashboard.Backend.DAL.Concrete
 
         protected List<T> Where(Expression<Func<T, bool>>? predicate) => (predicate == null ? Query : Query.Where(predicate)).ToList();
 
-        protected void Save(Action<DbSet<T>> change)
+        protected void Save(T entity, EntityState state)
         {
-            change(Context.Set<T>());
+            Context.Entry(entity).State = state;
             Context.SaveChanges();
             Context.ChangeTracker.Clear();
         }
 
-        protected void Insert(T entity) => Save(set => set.Add(entity));
+        protected void Insert(T entity) => Save(entity, EntityState.Added);
 
-        protected void Modify(T entity) => Save(set => set.Update(entity));
+        protected void Modify(T entity) => Save(entity, EntityState.Modified);
 
-        protected void Remove(T entity) => Save(set => set.Remove(entity));
+        protected void Remove(T entity) => Save(entity, EntityState.Deleted);
     }
 }

@@ -25,6 +25,11 @@ namespace Dashboard.Backend.DAL.Entity
         public string? PCOM_Properties { get; set; }
         public string? PCOM_AnchorId { get; set; }
 
+        [ForeignKey(nameof(PCOM_ComponentID))]
+        public Component PComponent { get; set; }
+        [ForeignKey(nameof(PCOM_PageID))]
+        public Page Page { get; set; }
+        /// <summary>The child rows, filled by IPageComponentService.</summary>
         [NotMapped]
         public List<PageComponent> subPcoms { get; set; }
     }

@@ -7,5 +7,10 @@ namespace Dashboard.Backend.BLL.Interfaces.Services
     public interface IComponentService
     {
         ServiceResult<List<Component>> GetList(Expression<Func<Component, bool>>? predicate = null);
+        ServiceResult<Component> GetById(int id);
+        ServiceResult<Component> GetByPredicate(Expression<Func<Component, bool>> predicate);
+        ServiceResult<Component> Add(Component component);
+        void Update(Component component);
+        void Delete(Component component);
     }
 }

@@ -10,5 +10,9 @@ namespace Dashboard.Backend.BLL.Interfaces.Services
         Task<ServiceResult<List<Container>>> GetListByPageIdAsync(int pageId);
         ServiceResult<Container> Add(Container container);
         IEnumerable<Container> GetList(Expression<Func<Container, bool>> predicate);
+        ServiceResult<Container> GetById(int id);
+        Task<ServiceResult<Container>> Get(Expression<Func<Container, bool>> predicate);
+        void Update(Container container);
+        void Delete(Container container);
     }
 }

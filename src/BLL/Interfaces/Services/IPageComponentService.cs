@@ -4,12 +4,18 @@ using Dashboard.Backend.DAL.Entity;
 
 namespace Dashboard.Backend.BLL.Interfaces.Services
 {
+    /// <summary>Page components come with their component (and its type) and their direct children in subPcoms.</summary>
     public interface IPageComponentService
     {
-        void Add(PageComponent pageComponent);
+        ServiceResult<PageComponent> Add(PageComponent pageComponent);
         ServiceResult<List<PageComponent>> GetList(Expression<Func<PageComponent, bool>>? predicate = null);
-        ServiceResult<List<T>> GetListWithType<T>(Expression<Func<PageComponent, bool>> predicate, Func<PageComponent, T> selector);
+        /// <summary>The selector runs in the database, so it may read the Page navigation.</summary>
+        ServiceResult<List<T>> GetListWithType<T>(Expression<Func<PageComponent, bool>> predicate, Expression<Func<PageComponent, T>> selector);
         ServiceResult<PageComponent> GetById(int id);
+        ServiceResult<PageComponent> GetByPredicate(Expression<Func<PageComponent, bool>> predicate);
+        /// <summary>A page component that uses the component.</summary>
+        ServiceResult<PageComponent> GetByPcomComponentId(int componentId);
+        void Update(PageComponent pageComponent);
         void Delete(PageComponent pageComponent);
     }
 }

@@ -1,6 +1,8 @@
 using AutoMapper;
 using Dashboard.Backend.BLL.DTO.Dashboard.Auth;
 using Dashboard.Backend.BLL.DTO.Response.Auth;
+using Dashboard.Backend.DAL.DTO;
+using Dashboard.Backend.DAL.DTO.Container;
 using Dashboard.Backend.DAL.DTO.Log;
 using Dashboard.Backend.DAL.DTO.Page;
 using Dashboard.Backend.DAL.DTO.PageType;
@@ -94,6 +96,38 @@ namespace Dashboard.Backend.BLL.Mapping.AutoMapper
                 .ForMember(d => d.HasSubPage, o => o.MapFrom(s => s.PGT_HasSubPage))
                 .ForMember(d => d.CssClass, o => o.MapFrom(s => s.PGT_CssClass))
                 .ReverseMap();
+
+            CreateMap<Component, ComponentDto>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.COM_ID))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.COM_Name))
+                .ForMember(d => d.Slug, o => o.MapFrom(s => s.COM_Slug))
+                .ForMember(d => d.ParentId, o => o.MapFrom(s => s.COM_ParentID))
+                .ForMember(d => d.TypeId, o => o.MapFrom(s => s.COM_TypeID))
+                .ForMember(d => d.TypeSlug, o => o.MapFrom(s => s.ComponentType.CMT_Slug))
+                .ForMember(d => d.Order, o => o.MapFrom(s => s.COM_Order))
+                .ForMember(d => d.Properties, o => o.MapFrom(s => s.COM_Properties))
+                .ForMember(d => d.ShowInList, o => o.MapFrom(s => s.COM_ShowInList))
+                .ForMember(d => d.Status, o => o.MapFrom(s => s.COM_Status))
+                .ForMember(d => d.CreateDate, o => o.MapFrom(s => s.COM_CreateDate))
+                .ForMember(d => d.Children, o => o.Ignore())
+                .ReverseMap()
+                .ForMember(s => s.ComponentType, o => o.Ignore());
+
+            CreateMap<ComponentType, ComponentTypeDto>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.CMT_ID))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.CMT_Name))
+                .ForMember(d => d.Slug, o => o.MapFrom(s => s.CMT_Slug));
+
+            CreateMap<Container, ContainerDto>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.CON_ID))
+                .ForMember(d => d.PageId, o => o.MapFrom(s => s.CON_PageID))
+                .ForMember(d => d.ParentId, o => o.MapFrom(s => s.CON_ParentID))
+                .ForMember(d => d.Name, o => o.MapFrom(s => s.CON_Name))
+                .ForMember(d => d.Slug, o => o.MapFrom(s => s.CON_Slug))
+                .ForMember(d => d.Order, o => o.MapFrom(s => s.CON_Order))
+                .ForMember(d => d.Status, o => o.MapFrom(s => s.CON_Status))
+                .ForMember(d => d.Css, o => o.MapFrom(s => s.CON_CSS))
+                .ForMember(d => d.SubContainers, o => o.Ignore());
         }
     }
 }

@@ -5,7 +5,8 @@ namespace Dashboard.Backend.DAL.Data.Services
 {
     /// <summary>
     /// What a first start needs: one operation claim per "Permissions:NNN" policy in the
-    /// controllers, the roles the code names, and one admin user holding all of them.
+    /// controllers, the roles the code names, one admin user holding all of them, and the component
+    /// types.
     /// </summary>
     public static class DashboardSeed
     {
@@ -16,6 +17,14 @@ namespace Dashboard.Backend.DAL.Data.Services
             700, 701, 702, 703, 800, 1000, 1001, 1002
         };
 
+        /// <summary>The field kinds the code tells apart; custom_data (12) is the row template of a list.</summary>
+        private static readonly (string Name, string Slug)[] ComponentTypes =
+        {
+            ("Metin", "text"), ("Görsel", "image"), ("Dosya", "file"), ("Sayı", "number"), ("Tarih", "date"),
+            ("Açılır Liste", "dropdown"), ("Seçim Listesi", "checklist"), ("Sayfa", "page"), ("Sayfa Referansı", "page_ref_comp"),
+            ("Program", "program"), ("Referans Bileşen", "ref_comp"), ("Özel Veri", "custom_data"), ("Çoklu Dosya Öğesi", "multiple_file_item")
+        };
+
         public static void Seed(DashboardContext context, string adminEmail, string adminPassword)
         {
             if (context.Users.Any())
@@ -23,6 +32,7 @@ namespace Dashboard.Backend.DAL.Data.Services
                 return;
             }
 
+            context.ComponentTypes.AddRange(ComponentTypes.Select((t, i) => new ComponentType { CMT_ID = i + 1, CMT_Name = t.Name, CMT_Slug = t.Slug }));
             context.OperationClaims.AddRange(PermissionIds.Select(id => new OperationClaim { OC_ID = id, OC_Name = "Permissions:" + id }));
             var roles = new[] { new Role { ROL_Name = "SystemAdmin" }, new Role { ROL_Name = "Admin" } };
             foreach (var role in roles)
