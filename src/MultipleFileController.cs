@@ -1082,7 +1082,7 @@ namespace Dashboard.Backend.Controllers
         private string PostToNextServer(string url, object payload, string currentToken)
         {
             var settings = _remoteServerSettingsProvider.Get();
-            var loginData = JsonConvert.SerializeObject(new { nextCmsUsername = settings.NextCmsUsername, nextCmsPassword = settings.NextCmsPassword, username = "" });
+            var loginData = JsonConvert.SerializeObject(new { username = settings.NextCmsUsername, password = settings.NextCmsPassword });
             using var loginClient = _clientFactory.CreateClient("HttpClientWithSSLUntrusted");
             var loginContent = new StringContent(loginData, Encoding.UTF8, "application/json");
             var loginResult = loginClient.PostAsync(settings.NextCmsUrl.TrimEnd('/') + "/auth/sync-login", loginContent).Result.Content.ReadAsStringAsync().Result;

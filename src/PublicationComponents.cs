@@ -14,6 +14,19 @@ namespace Dashboard.Backend.Controllers
     }
 
    
+    /// <summary>
+    /// The result for one file of a multi-file upload, or for one added or edited item.
+    /// </summary>
+    public class MultipleFileUploadItemResult
+    {
+        public string fileName { get; set; }
+        public bool success { get; set; }
+        public string message { get; set; }
+        public int id { get; set; }
+        public string value { get; set; }
+        public string valueAltTag { get; set; }
+    }
+
     public class FolderInfo
     {
         public int id { get; set; }

@@ -23,15 +23,6 @@ namespace Dashboard.Backend.Tests
             return request;
         }
 
-        private void SetSyncUser(string email)
-        {
-            _factory.Database(db =>
-            {
-                db.Settings.RemoveRange(db.Settings.Where(s => s.SET_Name == "nextCmsUsername"));
-                db.Settings.Add(new Setting { SET_Name = "nextCmsUsername", SET_Value = email });
-            });
-        }
-
         [Fact]
         public async Task Login_GivesTokenAndRefreshCookie()
         {
@@ -66,7 +57,7 @@ namespace Dashboard.Backend.Tests
             var closed = await Json(await _factory.Client().PostAsJsonAsync("/auth/sync-login", new { email = AdminEmail, password = AdminPassword }));
             Assert.Equal("Sunucu girişi bu ortamda kapalı", closed["message"]!.GetValue<string>());
 
-            SetSyncUser(AdminEmail);
+            _factory.Setting("nextCmsUsername", AdminEmail);
             var response = await _factory.Client().PostAsJsonAsync("/auth/sync-login", new { email = AdminEmail.ToUpper(), password = AdminPassword });
             var body = await Json(response);
             Assert.True(body["success"]!.GetValue<bool>());
@@ -81,7 +72,7 @@ namespace Dashboard.Backend.Tests
         [Fact]
         public async Task SyncLogin_LocksIpAndEmailAfterFiveFailures()
         {
-            SetSyncUser(AdminEmail);
+            _factory.Setting("nextCmsUsername", AdminEmail);
             var email = "probe-" + Guid.NewGuid().ToString("N") + "@dashboard.local";
             for (var i = 0; i < 5; i++)
             {

@@ -3,7 +3,6 @@ using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Dashboard.Backend.DAL.Data.Services;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
@@ -14,41 +13,48 @@ using Stubs;
 namespace Dashboard.Backend.Tests
 {
     /// <summary>
-    /// The real Program on its own database file, with the stand-in (stubs/StandIn) on a free port
-    /// for the captcha.
+    /// The real Program on a free port with its own database file and upload folder, and the stand-in
+    /// (stubs/StandIn) on another port for the captcha and the public site.
     /// </summary>
     public class BackendFactory : WebApplicationFactory<Program>
     {
         public const string AdminEmail = "admin@dashboard.local";
         public const string AdminPassword = "Admin123!";
 
-        private readonly string _databasePath = Path.Combine(Path.GetTempPath(), $"dashboard-test-{Guid.NewGuid():N}.db");
+        private readonly string _folder = Directory.CreateTempSubdirectory("dashboard-test-").FullName;
         private readonly WebApplication _standIn;
 
         public string StandInUrl { get; }
+
+        public string UploadRoot => Path.Combine(_folder, "uploads");
 
         public BackendFactory()
         {
             _standIn = StandInApp.Create(new[] { "--urls", "http://127.0.0.1:0" });
             _standIn.StartAsync().Wait();
             StandInUrl = _standIn.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
+            UseKestrel(0);
+            StartServer();
+            Url = Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
         }
+
+        /// <summary>The address the back end listens on, for the other instances that call it.</summary>
+        public string Url { get; }
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
-            builder.UseSetting("ConnectionStrings:DashboardContext", $"Data Source={_databasePath}");
+            builder.UseSetting("ConnectionStrings:DashboardContext", $"Data Source={Path.Combine(_folder, "dashboard.db")}");
+            builder.UseSetting("BaseConfig:UploadPath", UploadRoot);
             builder.UseSetting("Captcha:VerifyUrl", StandInUrl + "/recaptcha/api/siteverify");
             foreach (var key in new[] { "UiDomain", "BaseConfig:UiDomain", "BaseConfig:CacheClearUrl", "BaseConfig:CacheClearUrlProd", "BaseConfig:CacheClearFEUrl" })
             {
                 builder.UseSetting(key, StandInUrl);
             }
-            // The test server leaves the client address empty; a real server always has one.
-            builder.ConfigureServices(services => services.AddSingleton<IStartupFilter>(new RemoteAddressFilter()));
         }
 
         public HttpClient Client(string? token = null)
         {
-            var client = CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = new Uri("https://localhost"), HandleCookies = false });
+            var client = CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = new Uri(Url), HandleCookies = false });
             if (token != null)
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
@@ -98,26 +104,26 @@ namespace Dashboard.Backend.Tests
             context.SaveChanges();
         }
 
+        /// <summary>Sets a row of SET_SETTING, as /setting/create would.</summary>
+        public void Setting(string name, string value)
+        {
+            Database(db =>
+            {
+                db.Settings.RemoveRange(db.Settings.Where(s => s.SET_Name == name));
+                db.Settings.Add(new DAL.Entity.Setting { SET_Name = name, SET_Value = value });
+            });
+        }
+
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
             _standIn.StopAsync().Wait();
             Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            File.Delete(_databasePath);
-        }
-    }
-
-    internal class RemoteAddressFilter : IStartupFilter
-    {
-        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
-        {
-            app.Use((context, nextMiddleware) =>
+            if (Directory.Exists(_folder))
             {
-                context.Connection.RemoteIpAddress ??= System.Net.IPAddress.Loopback;
-                return nextMiddleware();
-            });
-            next(app);
-        };
+                Directory.Delete(_folder, true);
+            }
+        }
     }
 
     [CollectionDefinition("backend")]

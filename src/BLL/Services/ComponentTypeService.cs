@@ -16,5 +16,7 @@ namespace Dashboard.Backend.BLL.Services
         {
             return new ServiceResult<List<ComponentType>> { Success = true, Data = Query.ToList() };
         }
+
+        public ComponentType GetComponentType(int typeId) => Query.FirstOrDefault(t => t.CMT_ID == typeId);
     }
 }

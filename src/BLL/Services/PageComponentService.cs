@@ -53,7 +53,11 @@ namespace Dashboard.Backend.BLL.Services
 
         public ServiceResult<PageComponent> GetByPcomComponentId(int componentId) => One(Load(p => p.PCOM_ComponentID == componentId).FirstOrDefault());
 
-        public void Update(PageComponent pageComponent) => Modify(pageComponent);
+        public ServiceResult<PageComponent> Update(PageComponent pageComponent)
+        {
+            Modify(pageComponent);
+            return One(pageComponent);
+        }
 
         public void Delete(PageComponent pageComponent) => Remove(pageComponent);
     }

@@ -9,11 +9,16 @@ namespace Dashboard.Backend.DAL.DTO
         {
         }
 
-        public PcomPropertiesModel(string json)
+        /// <summary>Reads the JSON; a null or empty one gives empty settings.</summary>
+        public PcomPropertiesModel(string? json)
         {
-            headingLevel = JsonConvert.DeserializeObject<PcomPropertiesModel>(json)?.headingLevel;
+            var model = string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<PcomPropertiesModel>(json);
+            headingLevel = model?.headingLevel;
+            folderId = model?.folderId;
         }
 
         public string? headingLevel { get; set; }
+        /// <summary>The folder a multiple-file group uploads into.</summary>
+        public int? folderId { get; set; }
     }
 }

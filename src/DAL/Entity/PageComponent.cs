@@ -17,7 +17,7 @@ namespace Dashboard.Backend.DAL.Entity
         public string? PCOM_Name { get; set; }
         public int? PCOM_Status { get; set; }
         public int? PCOM_Order { get; set; }
-        public DateTime PCOM_CreateDate { get; set; }
+        public DateTime? PCOM_CreateDate { get; set; }
         public string? PCOM_Value { get; set; }
         public string? PCOM_ValueTag { get; set; }
         public int? PCOM_ValueInt { get; set; }

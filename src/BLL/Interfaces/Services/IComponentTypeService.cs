@@ -6,5 +6,6 @@ namespace Dashboard.Backend.BLL.Interfaces.Services
     public interface IComponentTypeService
     {
         ServiceResult<List<ComponentType>> GetList();
+        ComponentType GetComponentType(int typeId);
     }
 }

@@ -15,7 +15,7 @@ namespace Dashboard.Backend.BLL.Interfaces.Services
         ServiceResult<PageComponent> GetByPredicate(Expression<Func<PageComponent, bool>> predicate);
         /// <summary>A page component that uses the component.</summary>
         ServiceResult<PageComponent> GetByPcomComponentId(int componentId);
-        void Update(PageComponent pageComponent);
+        ServiceResult<PageComponent> Update(PageComponent pageComponent);
         void Delete(PageComponent pageComponent);
     }
 }

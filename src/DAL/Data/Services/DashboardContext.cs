@@ -34,6 +34,8 @@ namespace Dashboard.Backend.DAL.Data.Services
         public DbSet<Component> Components { get; set; }
         public DbSet<ComponentType> ComponentTypes { get; set; }
         public DbSet<VRSVersion> Versions { get; set; }
+        public DbSet<Entity.File> Files { get; set; }
+        public DbSet<FileType> FileTypes { get; set; }
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {

@@ -38,7 +38,7 @@ namespace Entities.Dtos.PPcom
         public string? name { get; set; }
         public int? status { get; set; }
         public int? order { get; set; }
-        public DateTime createDate { get; set; }
+        public DateTime? createDate { get; set; }
         public string? value { get; set; }
         public string? valueTag { get; set; }
         public int? valueInt { get; set; }
