@@ -15,7 +15,7 @@ namespace Dashboard.Backend.Controllers
 {
     [Route("[controller]/")]
     [ApiController]
-    public class FormController : ControllerBase
+    public partial class FormController : ControllerBase
     {
         private readonly BLL.Interfaces.Services.IFormService _formService;
         private readonly IFormDataService _formDataService;
@@ -604,7 +604,7 @@ namespace Dashboard.Backend.Controllers
                         // escapes the configured ContactFormFilesPath root.
                         if (SafePathHelper.TryCombine(_basePath, file, out validPath) && System.IO.File.Exists(validPath))
                         {
-                            zip.AddFile(validPath, zipFile);
+                            zip.AddFile(validPath, "");
                         }
                     }
                     zip.Save(stream);

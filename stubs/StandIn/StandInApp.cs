@@ -4,7 +4,9 @@
 //   against Captcha:Secret (POST /recaptcha/api/siteverify, form fields secret and response);
 // - the public site: its cache server (GET /cache/clear, /cache/clear-page-cache, with the token
 //   Site:CacheToken or basic auth) and its front end (/api/clear-cache, /clear-cache, with the
-//   secret Site:FeSecret). It keeps every call it gets; GET /site/calls lists them.
+//   secret Site:FeSecret). It keeps every call it gets; GET /site/calls lists them. Its form API
+//   keeps what visitors submit (POST /api/form, {typeId, fields}) and lists it by type and search
+//   text (GET /api/form/list?typeid=&search=).
 using System.Collections.Concurrent;
 using System.Text;
 
@@ -60,9 +62,25 @@ namespace Stubs
             }
             app.MapGet("/site/calls", () => siteCalls.ToArray());
 
+            var forms = new ConcurrentQueue<(int Id, int TypeId, Dictionary<string, string> Fields)>();
+            app.MapPost("/api/form", (SiteForm form) =>
+            {
+                var id = forms.Count + 1;
+                forms.Enqueue((id, form.TypeId, form.Fields));
+                return new { id };
+            });
+            app.MapGet("/api/form/list", (int typeid, string? search) =>
+            {
+                var found = forms.Where(f => f.TypeId == typeid && (string.IsNullOrEmpty(search) || f.Fields.Values.Any(v => v.Contains(search, StringComparison.OrdinalIgnoreCase)))).ToList();
+                var datas = found.SelectMany(f => f.Fields.Select(field => new { FDT_FormID = f.Id, FDT_Name = field.Key, FDT_Value = field.Value })).ToList();
+                return Results.Json(new { Datas = datas, Fields = found.SelectMany(f => f.Fields.Keys).Distinct().ToList(), TotalCount = found.Count, Status = true, Message = "" }, new System.Text.Json.JsonSerializerOptions());
+            });
+
             return app;
         }
 
         public static void Main(string[] args) => Create(args).Run();
     }
+
+    public record SiteForm(int TypeId, Dictionary<string, string> Fields);
 }

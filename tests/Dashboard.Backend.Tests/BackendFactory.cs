@@ -14,7 +14,7 @@ namespace Dashboard.Backend.Tests
 {
     /// <summary>
     /// The real Program on a free port with its own database file and upload folder, and the stand-in
-    /// (stubs/StandIn) on another port for the captcha and the public site.
+    /// (stubs/StandIn) where the settings expect it, for the captcha and the public site.
     /// </summary>
     public class BackendFactory : WebApplicationFactory<Program>
     {
@@ -28,9 +28,11 @@ namespace Dashboard.Backend.Tests
 
         public string UploadRoot => Path.Combine(_folder, "uploads");
 
+        public string ContactFormFiles => Path.Combine(_folder, "contact");
+
         public BackendFactory()
         {
-            _standIn = StandInApp.Create(new[] { "--urls", "http://127.0.0.1:0" });
+            _standIn = StandInApp.Create(Array.Empty<string>());
             _standIn.StartAsync().Wait();
             StandInUrl = _standIn.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
             UseKestrel(0);
@@ -45,11 +47,8 @@ namespace Dashboard.Backend.Tests
         {
             builder.UseSetting("ConnectionStrings:DashboardContext", $"Data Source={Path.Combine(_folder, "dashboard.db")}");
             builder.UseSetting("BaseConfig:UploadPath", UploadRoot);
-            builder.UseSetting("Captcha:VerifyUrl", StandInUrl + "/recaptcha/api/siteverify");
-            foreach (var key in new[] { "UiDomain", "BaseConfig:UiDomain", "BaseConfig:CacheClearUrl", "BaseConfig:CacheClearUrlProd", "BaseConfig:CacheClearFEUrl" })
-            {
-                builder.UseSetting(key, StandInUrl);
-            }
+            builder.UseSetting("BaseConfig:RedirectFilePath", Path.Combine(_folder, "redirects"));
+            builder.UseSetting("BaseConfig:ContactFormFilesPath", ContactFormFiles);
         }
 
         public HttpClient Client(string? token = null)

@@ -155,10 +155,7 @@ namespace Dashboard.Backend.Tests
             var url = (await Post(admin, "/multiplefile/addurl", new { pcomId = group, url = "https://example.com/sunum.pdf" }))["data"]!["id"]!.GetValue<int>();
 
             using var prod = new ProdInstance(_factory);
-            await Post(prod.Client(await prod.Token()), "/setting/create", new { name = "nextCmsUsername", value = AdminEmail });
-            _factory.Setting("nextCmsUrl", prod.Url);
-            _factory.Setting("nextCmsUsername", AdminEmail);
-            _factory.Setting("nextCmsPassword", AdminPassword);
+            await prod.BecomeNextServer();
 
             var first = await Get(admin, "/multiplefile/publishall?pcomId=" + group);
             Assert.Equal((2, 0, 0), (first["data"]!["added"]!.GetValue<int>(), first["data"]!["removed"]!.GetValue<int>(), first["data"]!["updated"]!.GetValue<int>()));

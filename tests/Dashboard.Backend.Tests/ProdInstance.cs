@@ -2,6 +2,8 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Json;
 using System.Net.Sockets;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Dashboard.Backend.Tests
 {
@@ -40,7 +42,7 @@ namespace Dashboard.Backend.Tests
                 Path.Combine(bin, "Dashboard.Backend.dll"), "--urls", Url,
                 "--ConnectionStrings:DashboardContext", $"Data Source={Path.Combine(Folder, "prod.db")}",
                 "--BaseConfig:UploadPath", UploadRoot, "--BaseConfig:PrevCMSUrl", staging.Url,
-                "--Captcha:VerifyUrl", staging.StandInUrl + "/recaptcha/api/siteverify"
+                "--BaseConfig:RedirectFilePath", Path.Combine(Folder, "redirects"), "--BaseConfig:ContactFormFilesPath", Path.Combine(Folder, "contact")
             }.Concat(settings))
             {
                 info.ArgumentList.Add(argument);
@@ -62,6 +64,16 @@ namespace Dashboard.Backend.Tests
                 {
                 }
             }
+        }
+
+        /// <summary>The staging instance publishes to this one, as the user that signs in with sync-login.</summary>
+        public async Task BecomeNextServer()
+        {
+            await BackendFactory.Post(Client(await Token()), "/setting/create", new { name = "nextCmsUsername", value = BackendFactory.AdminEmail });
+            _staging.Setting("nextCmsUrl", Url);
+            _staging.Setting("nextCmsUsername", BackendFactory.AdminEmail);
+            _staging.Setting("nextCmsPassword", BackendFactory.AdminPassword);
+            _staging.Services.GetRequiredService<IConfiguration>()["BaseConfig:NextServer"] = Url;
         }
 
         public HttpClient Client(string? token = null)

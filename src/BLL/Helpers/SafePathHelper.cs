@@ -3,6 +3,21 @@ namespace Dashboard.Backend.BLL.Helpers
     public static class SafePathHelper
     {
         /// <summary>The path of relative under basePath; a relative path that leads out of basePath is refused.</summary>
+        /// <summary>Combine without throwing: false when the path leads out of basePath.</summary>
+        public static bool TryCombine(string basePath, string relative, out string fullPath)
+        {
+            try
+            {
+                fullPath = Combine(basePath, relative);
+                return true;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                fullPath = null;
+                return false;
+            }
+        }
+
         public static string Combine(string basePath, string relative)
         {
             var root = Path.GetFullPath(basePath);

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+
 namespace Dashboard.Backend.DAL.Enums
 {
     public class Enums
@@ -17,7 +19,7 @@ namespace Dashboard.Backend.DAL.Enums
             Menu,
             File,
             FILE_MANAGER,
-            Form,
+            FORM,
             HtmlApp,
             Package,
             PackSync,
@@ -29,6 +31,32 @@ namespace Dashboard.Backend.DAL.Enums
             PageSettingPublish,
             FileFlowTypesPublish,
             VRSVersionRollback
+        }
+
+        /// <summary>The forms of the site; FRM_Type holds the number.</summary>
+        public enum FormType
+        {
+            [Description("İletişim Formu")]
+            Contact = 1,
+            [Description("İş Başvurusu")]
+            JobApplication = 2,
+            [Description("E-Bülten Kaydı")]
+            Newsletter = 3
+        }
+
+        /// <summary>Table prefixes, written into audit rows as "{prefix}_{TABLE}".</summary>
+        public enum DBKeys
+        {
+            MNU
+        }
+
+        /// <summary>The actions audit rows name.</summary>
+        public enum LogAction
+        {
+            ADD,
+            EDIT,
+            COPY,
+            DELETE
         }
     }
 }

@@ -4,6 +4,7 @@ using Dashboard.Backend.BLL.DTO.Response.Auth;
 using Dashboard.Backend.DAL.DTO;
 using Dashboard.Backend.DAL.DTO.Container;
 using Dashboard.Backend.DAL.DTO.Log;
+using Dashboard.Backend.DAL.DTO.Menu;
 using Dashboard.Backend.DAL.DTO.Page;
 using Dashboard.Backend.DAL.DTO.PageType;
 using Dashboard.Backend.DAL.DTO.Setting;
@@ -128,6 +129,23 @@ namespace Dashboard.Backend.BLL.Mapping.AutoMapper
                 .ForMember(d => d.Status, o => o.MapFrom(s => s.CON_Status))
                 .ForMember(d => d.Css, o => o.MapFrom(s => s.CON_CSS))
                 .ForMember(d => d.SubContainers, o => o.Ignore());
+
+            CreateMap<Menu, MenuDto>()
+                .ForMember(d => d.Id, o => o.MapFrom(s => s.MNU_ID))
+                .ForMember(d => d.Title, o => o.MapFrom(s => s.MNU_Title))
+                .ForMember(d => d.Url, o => o.MapFrom(s => s.MNU_Url))
+                .ForMember(d => d.Order, o => o.MapFrom(s => s.MNU_Order))
+                .ForMember(d => d.ParentId, o => o.MapFrom(s => s.MNU_ParentID))
+                .ForMember(d => d.Status, o => o.MapFrom(s => s.MNU_Status))
+                .ForMember(d => d.Slug, o => o.MapFrom(s => s.MNU_Slug))
+                .ForMember(d => d.Icon, o => o.MapFrom(s => s.MNU_Icon))
+                .ForMember(d => d.Target, o => o.MapFrom(s => s.MNU_Target))
+                .ForMember(d => d.MenuClass, o => o.MapFrom(s => s.MNU_Class))
+                .ForMember(d => d.Description, o => o.MapFrom(s => s.MNU_Description))
+                .ForMember(d => d.Rel, o => o.MapFrom(s => s.MNU_Rel))
+                .ForMember(d => d.Image, o => o.MapFrom(s => s.MNU_Image))
+                .ReverseMap()
+                .ForMember(s => s.SubMenus, o => o.Ignore());
         }
     }
 }

@@ -36,6 +36,9 @@ namespace Dashboard.Backend.DAL.Data.Services
         public DbSet<VRSVersion> Versions { get; set; }
         public DbSet<Entity.File> Files { get; set; }
         public DbSet<FileType> FileTypes { get; set; }
+        public DbSet<Form> Forms { get; set; }
+        public DbSet<FormData> FormDatas { get; set; }
+        public DbSet<Menu> Menus { get; set; }
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {

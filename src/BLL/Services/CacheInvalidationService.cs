@@ -5,18 +5,18 @@ using Dashboard.Backend.BLL.Interfaces.Services;
 namespace Dashboard.Backend.BLL.Services
 {
     /// <summary>
-    /// Queues page cache clears and, as a background service, sends each one to the site: its cache
-    /// servers (BaseConfig:CacheClearUrl, by the page slug) and its front ends
-    /// (BaseConfig:CacheClearFEUrl, by the full address), as Page/clear-cache does.
+    /// Clears the public site's caches: its cache servers (BaseConfig:CacheClearUrl) and front ends
+    /// (BaseConfig:CacheClearFEUrl), as Page/clear-cache and Performance/clearcache do. Page clears
+    /// are queued and sent by this class as a background service.
     /// </summary>
-    public class CacheInvalidationQueue : BackgroundService, ICacheInvalidationQueue
+    public class CacheInvalidationService : BackgroundService, ICacheInvalidationQueue, ICacheInvalidationService
     {
         private readonly Channel<(string Slug, string Url)> _pages = Channel.CreateUnbounded<(string, string)>();
         private readonly IConfiguration _configuration;
         private readonly IHttpClientFactory _httpClientFactory;
-        private readonly ILogger<CacheInvalidationQueue> _logger;
+        private readonly ILogger<CacheInvalidationService> _logger;
 
-        public CacheInvalidationQueue(IConfiguration configuration, IHttpClientFactory httpClientFactory, ILogger<CacheInvalidationQueue> logger)
+        public CacheInvalidationService(IConfiguration configuration, IHttpClientFactory httpClientFactory, ILogger<CacheInvalidationService> logger)
         {
             _configuration = configuration;
             _httpClientFactory = httpClientFactory;
@@ -25,13 +25,15 @@ namespace Dashboard.Backend.BLL.Services
 
         public void EnqueuePageClear(string pageSlug, string fullUrl) => _pages.Writer.TryWrite((pageSlug, fullUrl));
 
+        public Task ClearAllAsync() => ClearAsync("/cache/clear?token={0}", "/clear-cache?type=all");
+
         protected override async Task ExecuteAsync(CancellationToken stoppingToken)
         {
             await foreach (var (slug, url) in _pages.Reader.ReadAllAsync(stoppingToken))
             {
                 try
                 {
-                    await ClearAsync(slug, url);
+                    await ClearAsync("/cache/clear-page-cache?token={0}&url=" + slug, $"/api/clear-cache?type={url}");
                 }
                 catch (Exception ex)
                 {
@@ -40,13 +42,13 @@ namespace Dashboard.Backend.BLL.Services
             }
         }
 
-        private async Task ClearAsync(string slug, string url)
+        /// <summary>cacheServerPath holds {0} where the cache token goes.</summary>
+        private async Task ClearAsync(string cacheServerPath, string frontEndPath)
         {
             var client = _httpClientFactory.CreateClient();
-            var token = _configuration["BaseConfig:CacheToken"];
             foreach (var server in Servers("BaseConfig:CacheClearUrl"))
             {
-                var requestUrl = $"{server}/cache/clear-page-cache?token={token}&url={slug}";
+                var requestUrl = server + string.Format(cacheServerPath, _configuration["BaseConfig:CacheToken"]);
                 var answer = await client.GetAsync(requestUrl);
                 if (answer.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 {
@@ -55,7 +57,7 @@ namespace Dashboard.Backend.BLL.Services
             }
             foreach (var frontEnd in Servers("BaseConfig:CacheClearFEUrl"))
             {
-                await client.PostAsync($"{frontEnd}/api/clear-cache?type={url}&secret={_configuration["BaseConfig:feCacheClearKey"]}", null);
+                await client.PostAsync($"{frontEnd}{frontEndPath}&secret={_configuration["BaseConfig:feCacheClearKey"]}", null);
             }
         }
 
