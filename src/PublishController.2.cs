@@ -487,7 +487,7 @@ namespace Dashboard.Backend.Controllers
                 var prevPackList = HttpGetClient(site + "/publish/list", responseString);
                 if (!string.IsNullOrEmpty(prevPackList))
                 {
-                    packageItems = JsonConvert.DeserializeObject<PublishList>(prevPackList);
+                    packageItems = JsonConvert.DeserializeObject<GenericResponse<PublishList>>(prevPackList)?.data;
                     packageItems.status = true;
                 }
                 response.success = true;

@@ -1,8 +1,6 @@
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Managers;
 using Dashboard.Backend.DAL.Entity;
-using Entities.Dtos.PCategory;
-using Entities.Dtos.PComment;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -21,18 +19,10 @@ using System.Threading.Tasks;
 using System.Transactions;
 using ClosedXML.Excel;
 using Dashboard.Backend.BLL.DTO.Config;
-using Dashboard.Backend.BLL.AutoMapper;
-using Dashboard.Backend.BLL.DTO.Request.Search;
 using Dashboard.Backend.BLL.Helpers;
-using Dashboard.Backend.BLL.DTO.Request.Page;
 using Dashboard.Backend.BLL.DTO.Request.Publish;
 using Dashboard.Backend.BLL.DTO.Request.Publish.PContainer;
 using Dashboard.Backend.BLL.Interfaces.Services;
-using Entities.Dtos.PAddress;
-using Entities.Dtos.PAward;
-using Entities.Dtos.PProduct;
-using Entities.Dtos.PServiceFee;
-using Entities.Enums;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Data;
@@ -87,7 +77,7 @@ namespace Dashboard.Backend.Controllers
                 string res = HttpGetClient(site + "/publish/getpackdetail?packID=" + req.packID, userToken, "", "");
                 if (!string.IsNullOrEmpty(res))
                 {
-                    var resPublish = JsonConvert.DeserializeObject<PackageDetail>(res);
+                    var resPublish = JsonConvert.DeserializeObject<GenericResponse<PackageDetail>>(res)?.data;
                     if(resPublish != null && resPublish.status && resPublish.package != null)
                     {
                         var package = resPublish.package;
@@ -138,6 +128,7 @@ namespace Dashboard.Backend.Controllers
                             response.data = SyncPageOrder(PACK_Object);
                         }
 
+                        response.success = response.data?.status == true;
                         if (response.success)
                         {
                             string ip = _httpContextAccessor.HttpContext?.Connection.RemoteIpAddress?.ToString();
@@ -159,7 +150,7 @@ namespace Dashboard.Backend.Controllers
                             string resUpdateStatus = HttpPostClient(site + "/publish/updatepackagestatus", req, userToken, "", "", site);
                             if (!string.IsNullOrEmpty(resUpdateStatus))
                             {
-                                response.data = JsonConvert.DeserializeObject<SyncResult<object>>(resUpdateStatus);
+                                response.data = JsonConvert.DeserializeObject<GenericResponse<SyncResult<object>>>(resUpdateStatus)?.data;
                             }
                             response.message += addPackError;
                         }
@@ -492,7 +483,7 @@ namespace Dashboard.Backend.Controllers
             {
                 string ip = _httpContextAccessor.HttpContext?.Connection.RemoteIpAddress?.ToString();
                 _logService.AddLog(user.USR_ID.ToString(), "FL_FILE", "PUBLISH", null, false, LogType.File, ip, new { message = "Yayın izni yok." }, null);
-                result = await SendAdminNotificationForPublish(id, user, PublishType.Menu, note);
+                result = await SendAdminNotificationForPublish(id, user, PublishType.File, note);
                 return result;
             }
             var data = _fileService.GetById(id).Data;

@@ -8,7 +8,6 @@ using Dashboard.Backend.BLL.Helpers;
 using Dashboard.Backend.BLL.Interfaces.Managers;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.BLL.Utilities;
-using Dashboard.Backend.Controllers.Attributes;
 using Dashboard.Backend.DAL.DTO.Log;
 using Dashboard.Backend.DAL.Entity;
 using Dashboard.Backend.DAL.Enums;

@@ -7,7 +7,6 @@ using Dashboard.Backend.BLL.DTO.Config;
 using Dashboard.Backend.BLL.DTO.Request.Publish.PContainer;
 using Dashboard.Backend.BLL.Helpers;
 using Dashboard.Backend.BLL.Interfaces.Services;
-using Dashboard.Backend.BLL.Security.Cryptography.Rsa;
 using Dashboard.Backend.DAL.Entity;
 using Entities.Dtos.PPcom;
 using Dashboard.Backend.DAL.Enums;

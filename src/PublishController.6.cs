@@ -5,16 +5,11 @@ using Dashboard.Backend.BLL.DTO.Request.Auth;
 using Dashboard.Backend.BLL.DTO.Request.Publish;
 using Dashboard.Backend.BLL.DTO.Request.Publish.PContainer;
 using Dashboard.Backend.BLL.DTO.Response;
-using Dashboard.Backend.BLL.DTO.Temp.Logger;
 using Dashboard.Backend.BLL.Interfaces.Repositories;
 using Dashboard.Backend.BLL.Interfaces.Services;
-using Dashboard.Backend.BLL.Services.ContentDataQueryServices;
-using Dashboard.Backend.BLL.Utils;
 using Dashboard.Backend.DAL.Entity;
 using Dashboard.Backend.DAL.Enums;
 using static Dashboard.Backend.DAL.Enums.Enums;
-using Dashboard.Backend.Entities.Dtos.Package;
-using Dashboard.Backend.Products.Logger.Logs;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Net.Http.Headers;
@@ -25,9 +20,8 @@ using System.Net.Http.Headers;
 using System.Net.Mail;
 using System.Text;
 using Dashboard.Backend.BLL.Helpers;
-using Dashboard.Backend.Entities.Dtos.PFile;
-using Dashboard.Backend.Entities.Dtos.PMenu;
-using Dashboard.Backend.Entities.Dtos.Result;
+using Entities.Dtos.PFile;
+using Entities.Dtos.PMenu;
 
 namespace Dashboard.Backend.Controllers;
 
@@ -47,7 +41,7 @@ public partial class PublishController : ControllerBase
         if (!user.USR_UsePublish) //publish izni yok ise onay göndermemiz gerekli.
         {
             var remoteIpAddress = _httpContextAccessor.HttpContext?.Connection.RemoteIpAddress?.ToString();
-            _logService.AddLog(user.USR_ID.ToString(), "PAG_PAGE", "PUBLISH", id, false, LogType.Error, remoteIpAddress, item: new { message = "Yayın izni yok" });
+            _logService.AddLog(user.USR_ID.ToString(), "PAG_PAGE", "PUBLISH", id, false, LogType.Error, remoteIpAddress, data: new { message = "Yayın izni yok" });
             result = await SendAdminNotificationForPublish(id, user, PublishType.SubPages, note);
             return result;
         }
@@ -316,7 +310,7 @@ public partial class PublishController : ControllerBase
         }
         else
         {
-            path = path + "\\page_publish\\index.html";
+            path = Path.Combine(path, "page_publish", "index.html");
         }
 
         SyncResult<string> template = ReadFile(path);

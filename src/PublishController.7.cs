@@ -2,7 +2,6 @@ using System.IO.Compression;
 using AutoMapper;
 using Dashboard.Backend.BLL.DTO;
 using Dashboard.Backend.BLL.DTO.Request;
-using Dashboard.Backend.BLL.DTO.Request.Page;
 using Dashboard.Backend.BLL.DTO.Request.Publish;
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Services;

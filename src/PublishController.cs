@@ -1,7 +1,4 @@
 using AutoMapper;
-using Entities.Dtos.PLog;
-using Entities.Dtos.Publish;
-using Entities.Dtos.PLogDetail;
 using Entities.Dtos.PPage;
 using Entities.Dtos.PPcom;
 using Microsoft.AspNetCore.Authorization;
@@ -12,10 +9,7 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Dashboard.Backend.BLL.Constant;
 using Dashboard.Backend.BLL.DTO.Config;
-using Dashboard.Backend.BLL.DTO.Request.Log;
-using Dashboard.Backend.BLL.DTO.Request.LogDetail;
 using Dashboard.Backend.BLL.DTO.Request.Publish;
-using Dashboard.Backend.BLL.DTO.Request.Sync;
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Managers;
 using Dashboard.Backend.BLL.Interfaces.Repositories;

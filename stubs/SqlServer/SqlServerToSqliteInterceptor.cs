@@ -14,7 +14,7 @@ namespace Stubs.SqlServer
             (new Regex(@"\[dbo\]\.", RegexOptions.IgnoreCase), ""),
             (new Regex(@"\bdbo\.", RegexOptions.IgnoreCase), ""),
             (new Regex(@"GETDATE\(\)", RegexOptions.IgnoreCase), "datetime('now', 'localtime')"),
-            (new Regex(@"CAST\(\s*N?('[^']*')\s+AS\s+Date(Time)?\s*\)", RegexOptions.IgnoreCase), "$1"),
+            (new Regex(@"CAST\(\s*(N?'[^']*'|@\w+|NULL)\s+AS\s+Date(Time)?\s*\)", RegexOptions.IgnoreCase), "$1"),
             (new Regex(@"(?<![\w'])N'"), "'"),
         };
 

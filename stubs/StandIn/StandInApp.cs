@@ -7,6 +7,8 @@
 //   secret Site:FeSecret). It keeps every call it gets; GET /site/calls lists them. Its form API
 //   keeps what visitors submit (POST /api/form, {typeId, fields}) and lists it by type and search
 //   text (GET /api/form/list?typeid=&search=).
+// - the mail server: an SMTP server (package SmtpServer) on Smtp:Port keeps what it is sent,
+//   read with MimeKit; GET /smtp/messages lists it (to, subject, body).
 using System.Collections.Concurrent;
 using System.Text;
 
@@ -76,6 +78,14 @@ namespace Stubs
                 return Results.Json(new { Datas = datas, Fields = found.SelectMany(f => f.Fields.Keys).Distinct().ToList(), TotalCount = found.Count, Status = true, Message = "" }, new System.Text.Json.JsonSerializerOptions());
             });
 
+            var mails = new ConcurrentQueue<object>();
+            var smtpOptions = new SmtpServer.SmtpServerOptionsBuilder().ServerName("localhost").Port(config.GetValue("Smtp:Port", 2525)).Build();
+            var smtpServices = new SmtpServer.ComponentModel.ServiceProvider();
+            smtpServices.Add(new MailStore(mails));
+            var smtp = new SmtpServer.SmtpServer(smtpOptions, smtpServices);
+            app.Lifetime.ApplicationStarted.Register(() => _ = smtp.StartAsync(app.Lifetime.ApplicationStopping));
+            app.MapGet("/smtp/messages", () => mails.ToArray());
+
             return app;
         }
 
@@ -83,4 +93,18 @@ namespace Stubs
     }
 
     public record SiteForm(int TypeId, Dictionary<string, string> Fields);
+
+    public class MailStore : SmtpServer.Storage.MessageStore
+    {
+        private readonly ConcurrentQueue<object> _mails;
+
+        public MailStore(ConcurrentQueue<object> mails) => _mails = mails;
+
+        public override async Task<SmtpServer.Protocol.SmtpResponse> SaveAsync(SmtpServer.ISessionContext context, SmtpServer.IMessageTransaction transaction, System.Buffers.ReadOnlySequence<byte> buffer, CancellationToken cancellationToken)
+        {
+            var message = await MimeKit.MimeMessage.LoadAsync(new MemoryStream(System.Buffers.BuffersExtensions.ToArray(buffer)), cancellationToken);
+            _mails.Enqueue(new { to = message.To.Mailboxes.Select(m => m.Address).ToList(), subject = message.Subject, body = message.HtmlBody ?? message.TextBody });
+            return SmtpServer.Protocol.SmtpResponse.Ok;
+        }
+    }
 }

@@ -2,7 +2,6 @@ namespace Dashboard.Backend.BLL.Helpers
 {
     public static class SafePathHelper
     {
-        /// <summary>The path of relative under basePath; a relative path that leads out of basePath is refused.</summary>
         /// <summary>Combine without throwing: false when the path leads out of basePath.</summary>
         public static bool TryCombine(string basePath, string relative, out string fullPath)
         {
@@ -18,6 +17,7 @@ namespace Dashboard.Backend.BLL.Helpers
             }
         }
 
+        /// <summary>The path of relative under basePath; a relative path that leads out of basePath is refused.</summary>
         public static string Combine(string basePath, string relative)
         {
             var root = Path.GetFullPath(basePath);

@@ -16,7 +16,6 @@ namespace Dashboard.Backend.BLL.Managers
     public class RollbackManager : IRollbackManager
     {
         /// <summary>VRS_Source of the version that records a rollback.</summary>
-        private const int RollbackSource = 2;
 
         private readonly DashboardContext _context;
         private readonly IVersionService _versionService;
@@ -61,7 +60,7 @@ namespace Dashboard.Backend.BLL.Managers
             RestoreContainers(snapshot.Data.Containers, page.PAG_ID, null);
 
             var version = _versionService.GetVersionById(vrsId).Data;
-            return await _versionService.CreateVersionAsync(version.VRS_EntityType, page.PAG_ID, RollbackSource, userId, $"v{version.VRS_Version} geri yüklendi", null);
+            return await _versionService.CreateVersionAsync(version.VRS_EntityType, page.PAG_ID, (int)VersionAction.Rollback, userId, $"v{version.VRS_Version} geri yüklendi", null);
         }
 
         private void RestoreContainers(List<PageSnapshotContainer> containers, int pageId, int? parentId)

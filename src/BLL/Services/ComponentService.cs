@@ -20,6 +20,12 @@ namespace Dashboard.Backend.BLL.Services
 
         public ServiceResult<Component> GetById(int id) => GetByPredicate(c => c.COM_ID == id);
 
+        public ServiceResult<bool> IsExist(int id)
+        {
+            var exists = Query.Any(c => c.COM_ID == id);
+            return new ServiceResult<bool> { Success = exists, Data = exists };
+        }
+
         public ServiceResult<Component> GetByPredicate(Expression<Func<Component, bool>> predicate)
         {
             var component = Query.FirstOrDefault(predicate);

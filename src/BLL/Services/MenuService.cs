@@ -20,9 +20,11 @@ namespace Dashboard.Backend.BLL.Services
             return Task.FromResult(new ServiceResult<List<Menu>> { Success = true, Data = menus });
         }
 
-        public async Task<ServiceResult<Menu>> GetByIdAsync(int id)
+        public Task<ServiceResult<Menu>> GetByIdAsync(int id) => Task.FromResult(GetById(id));
+
+        public ServiceResult<Menu> GetById(int id)
         {
-            var menu = (await GetList()).Data.FirstOrDefault(m => m.MNU_ID == id);
+            var menu = GetList().Result.Data.FirstOrDefault(m => m.MNU_ID == id);
             return menu == null ? new ServiceResult<Menu> { Message = "Menü bulunamadı" } : new ServiceResult<Menu> { Success = true, Data = menu };
         }
 

@@ -20,7 +20,9 @@ namespace Dashboard.Backend.BLL.Services
             var pcoms = (predicate == null ? query : query.Where(predicate)).ToList();
             var ids = pcoms.Select(p => (int?)p.PCOM_ID).ToList();
             var children = Query.Where(p => ids.Contains(p.PCOM_ParentID)).ToList().ToLookup(p => p.PCOM_ParentID);
-            pcoms.ForEach(p => p.subPcoms = children[p.PCOM_ID].ToList());
+            var pageIds = pcoms.Select(p => p.PCOM_PageID).Distinct().ToList();
+            var pages = Context.Pages.AsNoTracking().Where(page => pageIds.Contains(page.PAG_ID)).ToDictionary(page => page.PAG_ID);
+            pcoms.ForEach(p => (p.subPcoms, p.Page) = (children[p.PCOM_ID].ToList(), pages.GetValueOrDefault(p.PCOM_PageID)));
             return pcoms;
         }
 
@@ -48,6 +50,11 @@ namespace Dashboard.Backend.BLL.Services
         }
 
         public ServiceResult<PageComponent> GetById(int id) => One(Load(p => p.PCOM_ID == id).FirstOrDefault());
+
+        public ServiceResult<List<PageComponent>> GetPageParentPcoms(int pageId)
+        {
+            return new ServiceResult<List<PageComponent>> { Success = true, Data = Load(p => p.PCOM_PageID == pageId && p.PCOM_ParentID == null).OrderBy(p => p.PCOM_Order).ToList() };
+        }
 
         public ServiceResult<PageComponent> GetByPredicate(Expression<Func<PageComponent, bool>> predicate) => One(Load(predicate).FirstOrDefault());
 

@@ -56,17 +56,24 @@ namespace Dashboard.Backend.BLL.Services
 
         public string GetFullUrlForPage(Page page) => GetFullSlug(page);
 
-        public ServiceResult<Page> GetById(int id)
+        public ServiceResult<Page> GetById(int id) => GetById(id, true, true, false);
+
+        public ServiceResult<Page> GetById(int id, bool withPreview, bool withSubPages, bool onlyOpen)
         {
             var page = GetPageById(id);
-            if (page == null)
+            if (page == null || (onlyOpen && page.PAG_Status != 1))
             {
                 return new ServiceResult<Page> { Message = "Sayfa bulunamadı" };
             }
 
-            page.Preview = GetFullSlug(page);
-            page.PageSubList = Where(p => p.PAG_ParentID == id);
+            if (withPreview) page.Preview = GetFullSlug(page);
+            if (withSubPages) page.PageSubList = GetSubPageList(id).Data;
             return new ServiceResult<Page> { Success = true, Data = page };
+        }
+
+        public ServiceResult<List<Page>> GetSubPageList(int parentId)
+        {
+            return new ServiceResult<List<Page>> { Success = true, Data = Query.Where(p => p.PAG_ParentID == parentId).OrderBy(p => p.PAG_Order).ToList() };
         }
 
         public Page GetPageById(int id) => Query.FirstOrDefault(p => p.PAG_ID == id);

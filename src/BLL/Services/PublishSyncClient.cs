@@ -63,6 +63,25 @@ namespace Dashboard.Backend.BLL.Services
             return new UploadFilesResult { Success = true };
         }
 
+        public string Post(string url, object body, string userToken, string username, string password, string prevCMSServer)
+        {
+            var client = _clientFactory.CreateClient("HttpClientWithSSLUntrusted");
+            var token = userToken;
+            if (token?.Split('.').Length != 3)
+            {
+                var servers = _remoteServerSettingsProvider.Get();
+                var useGiven = !string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password);
+                var origin = string.IsNullOrEmpty(prevCMSServer) ? url.Substring(0, url.IndexOf("/publish/", StringComparison.OrdinalIgnoreCase)) : prevCMSServer;
+                var login = Send(client, origin.TrimEnd('/') + "/auth/sync-login", new StringContent(JsonConvert.SerializeObject(new { username = useGiven ? username : servers.NextCmsUsername, password = useGiven ? password : servers.NextCmsPassword }), Encoding.UTF8, "application/json"));
+                token = (string)login["data"]?["token"];
+            }
+            if (!string.IsNullOrEmpty(token))
+            {
+                client.DefaultRequestHeaders.Authorization = AuthHeaderHelper.Bearer(token);
+            }
+            return client.PostAsync(url, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+        }
+
         private static JObject Send(HttpClient client, string url, HttpContent content)
         {
             var text = client.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result;

@@ -19,6 +19,11 @@ namespace Dashboard.Backend.BLL.Services
         {
         }
 
+        public Task<ServiceResult<VRSVersion>> CreateVersionAsync(VersionObjectType objectType, int objectId, VersionAction actionType, int createdById, string? note)
+        {
+            return CreateVersionAsync((int)objectType, objectId, (int)actionType, createdById, note, null);
+        }
+
         public Task<ServiceResult<VRSVersion>> CreateVersionAsync(int operation, int pageId, int pcomId, int userId, string? reason, string? tag)
         {
             var page = Context.Pages.AsNoTracking().FirstOrDefault(p => p.PAG_ID == pageId);

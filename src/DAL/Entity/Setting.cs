@@ -11,6 +11,6 @@ namespace Dashboard.Backend.DAL.Entity
         public string SET_Name { get; set; }
         public string? SET_Value { get; set; }
         public int SET_Type { get; set; }
-        public int? SET_ParentID { get; set; }
+        public int SET_ParentID { get; set; }
     }
 }

@@ -7,6 +7,17 @@ namespace Dashboard.Backend.BLL.DTO.Config
         public string UploadPath { get; set; }
         /// <summary>The server this one receives publications from; files missing here are downloaded from it.</summary>
         public string? PrevCMSUrl { get; set; }
+        /// <summary>"toslatest": packages pulled from PrevCMSUrl are stored here too.</summary>
+        public string? CMSType { get; set; }
+        /// <summary>The public site of PrevCMSUrl, and of this server: language links of received pages move from one to the other.</summary>
+        public string? PrevUI { get; set; }
+        public string? UiDomain { get; set; }
+        /// <summary>"true": what this server receives in an approved package goes on to SiblingServers (comma list).</summary>
+        public string? SiblingSyncEnabled { get; set; }
+        public string? SiblingServers { get; set; }
+        /// <summary>The folder of the mail templates, and the dashboard address the mails link to.</summary>
+        public string? MailTempPath { get; set; }
+        public string? BaseUrl { get; set; }
         /// <summary>"Upload": publishing pushes the files to the next server; otherwise the next server downloads them.</summary>
         public string? FilePublishMode { get; set; }
     }

@@ -12,6 +12,8 @@ namespace Dashboard.Backend.BLL.Interfaces.Services
         /// <summary>The selector runs in the database, so it may read the Page navigation.</summary>
         ServiceResult<List<T>> GetListWithType<T>(Expression<Func<PageComponent, bool>> predicate, Expression<Func<PageComponent, T>> selector);
         ServiceResult<PageComponent> GetById(int id);
+        /// <summary>The top-level components of the page.</summary>
+        ServiceResult<List<PageComponent>> GetPageParentPcoms(int pageId);
         ServiceResult<PageComponent> GetByPredicate(Expression<Func<PageComponent, bool>> predicate);
         /// <summary>A page component that uses the component.</summary>
         ServiceResult<PageComponent> GetByPcomComponentId(int componentId);

@@ -19,6 +19,10 @@ namespace Dashboard.Backend.BLL.Interfaces.Services
         string GetFullUrlForPage(Page page);
         /// <summary>The page with its full slug in Preview and its child pages in PageSubList.</summary>
         ServiceResult<Page> GetById(int id);
+        /// <summary>The page; the flags add its full slug, its child pages, or keep it only while it is open.</summary>
+        ServiceResult<Page> GetById(int id, bool withPreview, bool withSubPages, bool onlyOpen);
+        /// <summary>The direct child pages of the page.</summary>
+        ServiceResult<List<Page>> GetSubPageList(int parentId);
         Page GetPageById(int id);
         /// <summary>The page when it or one of its ancestors is among the allowed ids, else null.</summary>
         Page UserLevelAllowedPageDetail(int pageId, List<string> allowedPageIds);

@@ -11,6 +11,7 @@ namespace Dashboard.Backend.BLL.Interfaces.Services
         /// publish), reason the note and tag the label.
         /// </summary>
         Task<ServiceResult<VRSVersion>> CreateVersionAsync(int operation, int pageId, int pcomId, int userId, string? reason, string? tag);
+        Task<ServiceResult<VRSVersion>> CreateVersionAsync(VersionObjectType objectType, int objectId, VersionAction actionType, int createdById, string? note);
         ServiceResult<List<VRSVersion>> GetVersionList(int entityType, int entityId);
         ServiceResult<VRSVersion> GetVersionById(int id);
         Task<ServiceResult<bool>> UpdateLabelAsync(int vrsId, string label);

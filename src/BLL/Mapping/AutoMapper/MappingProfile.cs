@@ -42,7 +42,8 @@ namespace Dashboard.Backend.BLL.Mapping.AutoMapper
                 .ForMember(d => d.Type, o => o.MapFrom(s => s.SET_Type))
                 .ForMember(d => d.ParentId, o => o.MapFrom(s => s.SET_ParentID))
                 .ReverseMap()
-                .ForMember(s => s.SET_ID, o => o.MapFrom(d => d.Id ?? 0));
+                .ForMember(s => s.SET_ID, o => o.MapFrom(d => d.Id ?? 0))
+                .ForMember(s => s.SET_ParentID, o => o.MapFrom(d => d.ParentId ?? 0));
 
             CreateMap<Log, LogDto>()
                 .ForMember(d => d.Id, o => o.MapFrom(s => s.LOG_ID))

@@ -39,6 +39,7 @@ namespace Dashboard.Backend.DAL.Data.Services
         public DbSet<Form> Forms { get; set; }
         public DbSet<FormData> FormDatas { get; set; }
         public DbSet<Menu> Menus { get; set; }
+        public DbSet<Package> Packages { get; set; }
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {

@@ -1,0 +1,7 @@
+namespace Dashboard.Backend.BLL.DTO.Request.Publish
+{
+    public class SyncRequest
+    {
+        public int packID { get; set; }
+    }
+}
