@@ -25,6 +25,28 @@ namespace Dashboard.Backend.Tests
             return (await Post(admin, "/page/Add", new { title, slug = Unique("sayfa"), typeId, status = 1, lang = "tr" }))["data"]!["paG_ID"]!.GetValue<int>();
         }
 
+        /// <summary>A page holding a container with a banner whose title is "Merhaba"; answers the three ids.</summary>
+        private static async Task<(int Page, int Container, int Pcom)> PageWithBanner(HttpClient admin, string title)
+        {
+            var page = await NewPage(admin, title);
+            var container = (await Post(admin, "/container/addcontainer", new { pageId = page, name = "Alan" }))["data"]!["id"]!.GetValue<int>();
+            var component = (await Post(admin, "/component/createwithchildren", new
+            {
+                name = "Banner", slug = Unique("banner"), typeId = 1, order = 1,
+                children = new object[] { new { name = "Başlık", slug = "title", typeId = 1, order = 1 } }
+            }))["data"]!.GetValue<int>();
+            var child = (await Get(admin, "/component/getbyid?id=" + component))["data"]!["children"]![0]!["id"]!.GetValue<int>();
+            var pcom = (await Post(admin, "/pagecomponent/add", new
+            {
+                pageID = page, componentID = component, name = "Banner", status = "1", containerId = container,
+                childComponents = new object[] { new { componentID = child, value = "Merhaba" } }
+            }))["data"]!["id"]!.GetValue<int>();
+            return (page, container, pcom);
+        }
+
+        private static async Task<string> ProdBannerTitle(HttpClient prodAdmin, int page) =>
+            (await Get(prodAdmin, $"/pagecomponent/list?pageID={page}&showpassives=true"))["data"]!.AsArray().Single()!["childComponents"]![0]!["value"]!.GetValue<string>();
+
         private static async Task<int> NewSetting(HttpClient admin, string value) =>
             (await Post(admin, "/setting/create", new { name = Unique("ayar"), value }))["data"]!["id"]!.GetValue<int>();
 
@@ -45,7 +67,7 @@ namespace Dashboard.Backend.Tests
             await prod.BecomeNextServer();
             await admin.PostAsync("/publish/rejectallpackages", null);
 
-            var page = await NewPage(admin, "Taslak Sayfa");
+            var (page, _, pcom) = await PageWithBanner(admin, "Taslak Sayfa");
             var pack = await AddPackage(admin, 1, page);
             Assert.Contains(await Packages(admin, 0), p => p!["id"]!.GetValue<int>() == pack);
             var detailed = (await Json(await admin.PostAsync("/publish/List?status=0", null)))["data"]!["objects"]!.AsArray();
@@ -55,6 +77,8 @@ namespace Dashboard.Backend.Tests
             Assert.True(approved["data"]!["status"]!.GetValue<bool>(), approved.ToJsonString());
             Assert.Equal("Taslak Sayfa", (await Get(prod.Client(await prod.Token()), "/page/getbyid?id=" + page))["title"]!.GetValue<string>());
             Assert.Contains((await Get(admin, $"/version/list?entityType=1&entityId={page}"))["data"]!.AsArray(), v => v!["source"]!.GetValue<int>() == 1);
+            await Post(admin, "/publish/approve", new { id = await AddPackage(admin, 5, pcom), type = 1 });
+            Assert.Equal("Merhaba", await ProdBannerTitle(prod.Client(await prod.Token()), page));
 
             var rejectedSetting = await NewSetting(admin, "reddedilen");
             var rejected = await AddPackage(admin, 4, rejectedSetting);
@@ -99,23 +123,10 @@ namespace Dashboard.Backend.Tests
             await prod.BecomeNextServer();
             var prodAdmin = prod.Client(await prod.Token());
 
-            var page = await NewPage(admin, "Ana Sayfa");
-            var container = (await Post(admin, "/container/addcontainer", new { pageId = page, name = "Alan" }))["data"]!["id"]!.GetValue<int>();
-            var component = (await Post(admin, "/component/createwithchildren", new
-            {
-                name = "Banner", slug = Unique("banner"), typeId = 1, order = 1,
-                children = new object[] { new { name = "Başlık", slug = "title", typeId = 1, order = 1 } }
-            }))["data"]!.GetValue<int>();
-            var child = (await Get(admin, "/component/getbyid?id=" + component))["data"]!["children"]![0]!["id"]!.GetValue<int>();
-            await Post(admin, "/pagecomponent/add", new
-            {
-                pageID = page, componentID = component, name = "Banner", status = "1", containerId = container,
-                childComponents = new object[] { new { componentID = child, value = "Merhaba" } }
-            });
+            var (page, _, _) = await PageWithBanner(admin, "Ana Sayfa");
             var all = await Get(admin, "/publish/syncallpage?id=" + page);
             Assert.True(all["status"]!.GetValue<bool>(), all.ToJsonString());
-            var tree = (await Get(prodAdmin, $"/pagecomponent/list?pageID={page}&showpassives=true"))["data"]!.AsArray();
-            Assert.Equal("Merhaba", tree.Single()!["childComponents"]![0]!["value"]!.GetValue<string>());
+            Assert.Equal("Merhaba", await ProdBannerTitle(prodAdmin, page));
             Assert.Equal("Alan", (await Get(prodAdmin, $"/container/containerlist?pageID={page}&showpassives=true"))["data"]![0]!["name"]!.GetValue<string>());
 
             var menu = (await Json(await admin.PostAsync("/menu/create", new FormUrlEncodedContent(new Dictionary<string, string> { ["menuDto.title"] = "Kurumsal", ["menuDto.order"] = "1", ["menuDto.status"] = "1" }))))["data"]!["id"]!.GetValue<int>();
@@ -132,6 +143,40 @@ namespace Dashboard.Backend.Tests
             var synced = await Get(admin, "/publish/syncfile?id=" + file["id"]!.GetValue<int>());
             Assert.True(synced["status"]!.GetValue<bool>(), synced.ToJsonString());
             Assert.Equal("rapor", System.IO.File.ReadAllText(Path.Combine(prod.UploadRoot, file["link"]!.GetValue<string>().Substring("uploads/".Length))));
+        }
+
+        [Fact]
+        public async Task DirectSync_SubPagesContainerPageOrderAndBackupFromProd()
+        {
+            var admin = await Admin();
+            using var prod = new ProdInstance(_factory);
+            await prod.BecomeNextServer();
+            var prodAdmin = prod.Client(await prod.Token());
+            var parent = await NewPage(admin, "Üst");
+            var typeId = (await Get(admin, "/page/getbyid?id=" + parent))["typeId"]!.GetValue<int>();
+            var slug = Unique("ust");
+            await Post(admin, "/page/edit", new { id = parent, title = "Üst", slug, typeId, status = 1, lang = "tr" });
+            var first = (await Post(admin, "/page/Add", new { title = "Birinci", slug = Unique("a"), typeId, status = 1, parentId = parent, order = 1, lang = "tr" }))["data"]!["paG_ID"]!.GetValue<int>();
+            await Post(admin, "/page/Add", new { title = "İkinci", slug = Unique("b"), typeId, status = 1, parentId = parent, order = 2, lang = "tr" });
+
+            await Get(admin, "/publish/syncpage?id=" + parent);
+            Assert.True((await Get(admin, "/publish/syncallsubpage?id=" + parent))["status"]!.GetValue<bool>());
+            Assert.Equal("Birinci", (await Get(prodAdmin, "/page/getbyid?id=" + first))["title"]!.GetValue<string>());
+
+            var container = (await Post(admin, "/container/addcontainer", new { pageId = parent, name = "Yan Alan" }))["data"]!["id"]!.GetValue<int>();
+            Assert.True((await Get(admin, "/publish/synccontainer?id=" + container))["status"]!.GetValue<bool>());
+            Assert.Equal("Yan Alan", (await Get(prodAdmin, $"/container/containerlist?pageID={parent}&showpassives=true"))["data"]![0]!["name"]!.GetValue<string>());
+
+            await Get(admin, $"/page/updateorder?pageId={first}&order=3");
+            await Post(admin, "/publish/approve", new { id = await AddPackage(admin, 7, parent), type = 1 });
+            Assert.Equal(3, (await Get(prodAdmin, "/page/getbyid?id=" + first))["order"]!.GetValue<int>());
+
+            await Post(prodAdmin, "/setting/create", new { name = "nextCmsUrl", value = _factory.Url });
+            await Post(prodAdmin, "/setting/create", new { name = "nextCmsPassword", value = AdminPassword });
+            await Post(admin, "/page/edit", new { id = parent, title = "Bozuk", slug, typeId, status = 1, lang = "tr" });
+            var backup = await Get(admin, "/publish/syncpagebackup?id=" + parent);
+            Assert.True(backup["status"]!.GetValue<bool>(), backup.ToJsonString());
+            Assert.Equal("Üst", (await Get(admin, "/page/getbyid?id=" + parent))["title"]!.GetValue<string>());
         }
 
         [Fact]
