@@ -21,6 +21,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using ApiKeyPermission = Dashboard.Backend.DAL.Enums.Enums.ApiKeyPermission;
+using static Dashboard.Backend.Controllers.PublishController;
 
 namespace Dashboard.Backend.Controllers
 {
@@ -525,9 +526,7 @@ namespace Dashboard.Backend.Controllers
                     {
                         if (!string.IsNullOrEmpty(pcom.PCOM_Value) && Backend.BLL.Helpers.TextNormalizer.ContainsFlatten(pcom.PCOM_Value, q, comparison))
                         {
-                            var newVal = req.dryRun
-                                ? pcom.PCOM_Value
-                                : Backend.BLL.Helpers.TextNormalizer.ReplaceAllFlatten(pcom.PCOM_Value, q, req.replaceWith, comparison, req.wholeWord);
+                            var newVal = Backend.BLL.Helpers.TextNormalizer.ReplaceAllFlatten(pcom.PCOM_Value, q, req.replaceWith, comparison, req.wholeWord);
                             matchDetails.Add(new
                             {
                                 pcomId = pcom.PCOM_ID,
@@ -543,9 +542,7 @@ namespace Dashboard.Backend.Controllers
                         if (!string.IsNullOrEmpty(pcom.PCOM_ValueTag) && Backend.BLL.Helpers.TextNormalizer.ContainsFlatten(pcom.PCOM_ValueTag, q, comparison))
                         {
                             // valueTag is HTML — never use wholeWord on it
-                            var newVal = req.dryRun
-                                ? pcom.PCOM_ValueTag
-                                : Backend.BLL.Helpers.TextNormalizer.ReplaceAllFlatten(pcom.PCOM_ValueTag, q, req.replaceWith, comparison, false);
+                            var newVal = Backend.BLL.Helpers.TextNormalizer.ReplaceAllFlatten(pcom.PCOM_ValueTag, q, req.replaceWith, comparison, false);
                             matchDetails.Add(new
                             {
                                 pcomId = pcom.PCOM_ID,
@@ -904,10 +901,14 @@ namespace Dashboard.Backend.Controllers
                 var userId = userIdResponse.data;
                 var logger = _logger;
                 var jobStore = _jobStore;
+                // The job outlives this request and its database context: it works in a scope of its own.
+                var scopeFactory = HttpContext.RequestServices.GetRequiredService<IServiceScopeFactory>();
                 _ = Task.Run(async () =>
                 {
                     try
                     {
+                        using var scope = scopeFactory.CreateScope();
+                        publishService = scope.ServiceProvider.GetRequiredService<IPublishService>();
                         var result = await RunPackageSubmitAsync(input, publishService, userId, logger);
                         jobStore.Complete(jobId, result);
                     }
@@ -967,12 +968,17 @@ namespace Dashboard.Backend.Controllers
                 var logger = _logger;
                 var jobStore = _jobStore;
                 var userId = userIdResponse.data;
+                var scopeFactory = HttpContext.RequestServices.GetRequiredService<IServiceScopeFactory>();
 
                 // Start background task (fire-and-forget)
                 _ = Task.Run(async () =>
                 {
                     try
                     {
+                        using var scope = scopeFactory.CreateScope();
+                        pageService = scope.ServiceProvider.GetRequiredService<IPageService>();
+                        publishService = scope.ServiceProvider.GetRequiredService<IPublishService>();
+                        userService = scope.ServiceProvider.GetRequiredService<IUserService>();
                         var result = await RunApproveOrPublishAsync(input, pageService, publishService, userService,
                             clientFactory, baseConfig, logger, userId);
                         jobStore.Complete(jobId, result);
@@ -1868,7 +1874,7 @@ namespace Dashboard.Backend.Controllers
             if (string.IsNullOrEmpty(nextServer)) return null;
             try
             {
-                var externalApiKey = "<EXTERNAL_API_KEY>";
+                var externalApiKey = _baseConfig.NextServerApiKey;
                 var httpContent = new StringContent("{}", Encoding.UTF8, "application/json");
                 using var client = _clientFactory.CreateClient("HttpClientWithSSLUntrusted");
                 client.DefaultRequestHeaders.Add("X-Api-Key", externalApiKey);
@@ -2077,7 +2083,7 @@ namespace Dashboard.Backend.Controllers
                 var json = JsonConvert.SerializeObject(new { username = baseConfig.UploadPathUsername, password = baseConfig.UploadPathPassword, deviceId = "" });
                 var httpContent = new StringContent(json, Encoding.UTF8, "application/json");
                 using var client = clientFactory.CreateClient("HttpClientWithSSLUntrusted");
-                var resp = await client.PostAsync(nextServer + "/auth/login", httpContent);
+                var resp = await client.PostAsync(nextServer + "/auth/sync-login", httpContent);
                 return JsonConvert.DeserializeObject<LoginResponseDto>(await resp.Content.ReadAsStringAsync())?.Data?.Token;
             }
             catch (Exception ex)

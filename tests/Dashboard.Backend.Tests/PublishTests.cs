@@ -18,11 +18,11 @@ namespace Dashboard.Backend.Tests
 
         private async Task<HttpClient> Admin() => _factory.Client(await _factory.Token());
 
-        private static async Task<int> NewPage(HttpClient admin, string title)
+        internal static async Task<int> NewPage(HttpClient admin, string title, int? parentId = null)
         {
             var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["name"] = "Tip", ["slug"] = Unique("tip"), ["status"] = "1" });
             var typeId = (await Json(await admin.PostAsync("/PageType/create", form)))["data"]!["id"]!.GetValue<int>();
-            return (await Post(admin, "/page/Add", new { title, slug = Unique("sayfa"), typeId, status = 1, lang = "tr" }))["data"]!["paG_ID"]!.GetValue<int>();
+            return (await Post(admin, "/page/Add", new { title, slug = Unique("sayfa"), typeId, status = 1, parentId, lang = "tr" }))["data"]!["paG_ID"]!.GetValue<int>();
         }
 
         /// <summary>A page holding a container with a banner whose title is "Merhaba"; answers the three ids.</summary>

@@ -1,4 +1,5 @@
 using System.IdentityModel.Tokens.Jwt;
+using System.Security.Claims;
 using AutoMapper;
 using Dashboard.Backend.BLL.DTO.Dashboard.Auth;
 using Dashboard.Backend.BLL.DTO.Request.Auth;
@@ -17,12 +18,14 @@ namespace Dashboard.Backend.BLL.Managers
         private readonly DashboardContext _context;
         private readonly IUserManager _userManager;
         private readonly IMapper _mapper;
+        private readonly ITokenHelper _tokenHelper;
 
-        public AuthManager(DashboardContext context, IUserManager userManager, IMapper mapper)
+        public AuthManager(DashboardContext context, IUserManager userManager, IMapper mapper, ITokenHelper tokenHelper)
         {
             _context = context;
             _userManager = userManager;
             _mapper = mapper;
+            _tokenHelper = tokenHelper;
         }
 
         public async Task<GenericResponse<AccessToken?>> LoginAsync(UserForLoginDto userForLoginDto, HttpRequest request)
@@ -41,8 +44,26 @@ namespace Dashboard.Backend.BLL.Managers
             return res;
         }
 
-        // The API-key sign-in is joined with the API keys (ApiKeyController), not yet in the build.
-        public Task<GenericResponse<AccessToken?>> LoginWithApiKeyAsync(string apiKey, HttpRequest request) => throw new NotImplementedException();
+        /// <summary>
+        /// A token for the key's owner that carries only the key's ApiKeyPermissions claims; a
+        /// deleted, expired or unknown key, or an inactive owner, is refused.
+        /// </summary>
+        public async Task<GenericResponse<AccessToken?>> LoginWithApiKeyAsync(string apiKey, HttpRequest request)
+        {
+            var res = new GenericResponse<AccessToken?>();
+            var hash = HashingHelper.HashApiKey(apiKey);
+            var key = await _context.ApiKeys.Include(k => k.Claims).FirstOrDefaultAsync(k => k.APK_KeyHash == hash && k.APK_Status);
+            var user = key == null ? null : await _context.Users.FirstOrDefaultAsync(u => u.USR_ID == key.APK_UserID && u.USR_Status);
+            if (key == null || user == null || key.APK_ExpiresAt <= DateTime.Now)
+            {
+                res.message = "Unauthorized: geçersiz veya süresi dolmuş API anahtarı";
+                return res;
+            }
+
+            res.data = _tokenHelper.CreateToken(user, key.Claims.Select(c => new Claim("ApiKeyPermissions", c.AKC_Permission.ToString())));
+            res.success = true;
+            return res;
+        }
 
         public async Task<GenericResponse<UserDto?>> MeAsync(string token, HttpRequest request)
         {

@@ -66,6 +66,8 @@ namespace Dashboard.Backend.BLL.Services
             return One(pageComponent);
         }
 
+        public void UpdateRange(List<PageComponent> pageComponents) => ModifyRange(pageComponents);
+
         public void Delete(PageComponent pageComponent) => Remove(pageComponent);
     }
 }

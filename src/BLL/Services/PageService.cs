@@ -78,6 +78,13 @@ namespace Dashboard.Backend.BLL.Services
 
         public Page GetPageById(int id) => Query.FirstOrDefault(p => p.PAG_ID == id);
 
+        public Page GetPageWithUrl(string url)
+        {
+            var path = (Uri.TryCreate(url, UriKind.Absolute, out var uri) ? uri.AbsolutePath : url ?? "").Split('?')[0].Trim('/');
+            var slug = path.Split('/').Last();
+            return Query.Where(p => p.PAG_Slug == slug && p.PAG_Status != -1).AsEnumerable().FirstOrDefault(p => GetFullSlug(p) == path);
+        }
+
         public Page UserLevelAllowedPageDetail(int pageId, List<string> allowedPageIds)
         {
             var parents = Query.Select(p => new { p.PAG_ID, p.PAG_ParentID }).ToDictionary(p => p.PAG_ID, p => p.PAG_ParentID);
@@ -101,6 +108,8 @@ namespace Dashboard.Backend.BLL.Services
             Modify(page);
             return new ServiceResult<Page> { Success = true, Data = page };
         }
+
+        public void UpdateRange(List<Page> pages) => ModifyRange(pages);
 
         public void Delete(Page page) => Remove(page);
     }

@@ -113,6 +113,12 @@ namespace Dashboard.Backend.BLL.Services
             return Task.FromResult(new ServiceResult<bool> { Success = true, Data = true });
         }
 
+        public Task UpdatePackagesRangeAsync(List<Package> packages)
+        {
+            ModifyRange(packages);
+            return Task.CompletedTask;
+        }
+
         private Task<ServiceResult<Package>> LastApproved(Expression<Func<Package, bool>> predicate) =>
             Task.FromResult(Found(Query.Where(p => p.PACK_Status == 1).Where(predicate).OrderByDescending(p => p.PACK_ApproveDate).ThenByDescending(p => p.PACK_ID).FirstOrDefault(), "Onaylı paket bulunamadı"));
 

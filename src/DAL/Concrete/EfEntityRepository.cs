@@ -35,5 +35,12 @@ namespace Dashboard.Backend.DAL.Concrete
         protected void Modify(T entity) => Save(entity, EntityState.Modified);
 
         protected void Remove(T entity) => Save(entity, EntityState.Deleted);
+
+        protected void ModifyRange(List<T> entities)
+        {
+            Context.UpdateRange(entities);
+            Context.SaveChanges();
+            Context.ChangeTracker.Clear();
+        }
     }
 }

@@ -33,6 +33,30 @@ namespace Dashboard.Backend.DAL.Enums
             VRSVersionRollback
         }
 
+        /// <summary>
+        /// What an API key may do: the AI endpoints check the first five; GetAll, Add and Update are
+        /// the API-key management permissions (Permissions:1000-1002).
+        /// </summary>
+        public enum ApiKeyPermission
+        {
+            [Description("İçerik okuma")]
+            ContentRead = 1,
+            [Description("İçerik yazma")]
+            ContentWrite = 2,
+            [Description("Paket gönderme")]
+            PackageSubmit = 3,
+            [Description("Paket onaylama")]
+            PackageApprove = 4,
+            [Description("Paket görüntüleme")]
+            PackageView = 5,
+            [Description("API anahtarlarını görme")]
+            GetAll = 1000,
+            [Description("API anahtarı ekleme")]
+            Add = 1001,
+            [Description("API anahtarı güncelleme")]
+            Update = 1002
+        }
+
         /// <summary>The forms of the site; FRM_Type holds the number.</summary>
         public enum FormType
         {

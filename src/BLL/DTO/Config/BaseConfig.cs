@@ -18,6 +18,15 @@ namespace Dashboard.Backend.BLL.DTO.Config
         /// <summary>The folder of the mail templates, and the dashboard address the mails link to.</summary>
         public string? MailTempPath { get; set; }
         public string? BaseUrl { get; set; }
+        /// <summary>
+        /// The server the AI endpoints publish to; they sign in there with the API key
+        /// NextServerApiKey (/auth/mcp-login), or, for approve-all, as UploadPathUsername with
+        /// UploadPathPassword (/auth/sync-login).
+        /// </summary>
+        public string? NextServer { get; set; }
+        public string? NextServerApiKey { get; set; }
+        public string? UploadPathUsername { get; set; }
+        public string? UploadPathPassword { get; set; }
         /// <summary>"Upload": publishing pushes the files to the next server; otherwise the next server downloads them.</summary>
         public string? FilePublishMode { get; set; }
     }

@@ -18,6 +18,7 @@ namespace Dashboard.Backend.BLL.Interfaces.Services
         /// <summary>A page component that uses the component.</summary>
         ServiceResult<PageComponent> GetByPcomComponentId(int componentId);
         ServiceResult<PageComponent> Update(PageComponent pageComponent);
+        void UpdateRange(List<PageComponent> pageComponents);
         void Delete(PageComponent pageComponent);
     }
 }

@@ -24,10 +24,13 @@ namespace Dashboard.Backend.BLL.Interfaces.Services
         /// <summary>The direct child pages of the page.</summary>
         ServiceResult<List<Page>> GetSubPageList(int parentId);
         Page GetPageById(int id);
+        /// <summary>The page whose full slug is the path ("a/b/c", or a URL's path), or null.</summary>
+        Page GetPageWithUrl(string url);
         /// <summary>The page when it or one of its ancestors is among the allowed ids, else null.</summary>
         Page UserLevelAllowedPageDetail(int pageId, List<string> allowedPageIds);
         void Add(Page page);
         ServiceResult<Page> Update(Page page);
+        void UpdateRange(List<Page> pages);
         void Delete(Page page);
     }
 }

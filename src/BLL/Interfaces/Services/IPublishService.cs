@@ -16,6 +16,7 @@ namespace Dashboard.Backend.BLL.Interfaces.Services
         Task<ServiceResult<List<Package>>> GetPackageListByStatusAndPageIdsAsync(int status, IEnumerable<int> pageIds);
         Task<ServiceResult<Package>> GetPackageByIdAsync(int id);
         Task<ServiceResult<bool>> UpdatePackageAsync(Package package);
+        Task UpdatePackagesRangeAsync(List<Package> packages);
         /// <summary>The newest approved package of a page, menu, file, setting or page component.</summary>
         Task<ServiceResult<Package>> GetLastApprovedPackageByPageIdAsync(int pageId);
         Task<ServiceResult<Package>> GetLastApprovedPackageByMenuIdAsync(int menuId);

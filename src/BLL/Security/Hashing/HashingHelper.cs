@@ -18,5 +18,8 @@ namespace Dashboard.Backend.BLL.Security.Hashing
             using var hmac = new HMACSHA512(passwordSalt);
             return CryptographicOperations.FixedTimeEquals(hmac.ComputeHash(Encoding.UTF8.GetBytes(password ?? "")), passwordHash);
         }
+
+        /// <summary>API keys are long random strings, stored as their SHA-256 hash (hex).</summary>
+        public static string HashApiKey(string apiKey) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(apiKey)));
     }
 }

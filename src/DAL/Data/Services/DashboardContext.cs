@@ -40,12 +40,16 @@ namespace Dashboard.Backend.DAL.Data.Services
         public DbSet<FormData> FormDatas { get; set; }
         public DbSet<Menu> Menus { get; set; }
         public DbSet<Package> Packages { get; set; }
+        public DbSet<ApiKey> ApiKeys { get; set; }
+        public DbSet<ApiKeyClaim> ApiKeyClaims { get; set; }
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
             if (!optionsBuilder.IsConfigured)
             {
-                optionsBuilder.UseSqlite(ConnectionString).AddInterceptors(new SqlServerToSqliteInterceptor());
+                // SQLite takes no part in a TransactionScope (SQL Server would): the writes inside one run as they come.
+                optionsBuilder.UseSqlite(ConnectionString).AddInterceptors(new SqlServerToSqliteInterceptor())
+                    .ConfigureWarnings(w => w.Ignore(Microsoft.EntityFrameworkCore.Diagnostics.RelationalEventId.AmbientTransactionWarning));
             }
         }
     }
