@@ -101,6 +101,10 @@ namespace Dashboard.Backend.Tests
             await Get(admin, "/ApiKey/delete?id=" + other["id"]!.GetValue<int>());
             Assert.False((await McpLogin(_factory.Client(), other["key"]!.GetValue<string>()))["success"]!.GetValue<bool>());
             Assert.False((await McpLogin(_factory.Client(), "dk_bilinmeyen"))["success"]!.GetValue<bool>());
+            var bare = await CreateKey(admin, 1);
+            var onlyClaim = (await Get(admin, "/ApiKey/getPermissions?apiKeyId=" + bare["id"]!.GetValue<int>()))["data"]![0]!["id"]!.GetValue<int>();
+            await Get(admin, "/ApiKey/deleteClaim?claimId=" + onlyClaim);
+            Assert.False((await McpLogin(_factory.Client(), bare["key"]!.GetValue<string>()))["success"]!.GetValue<bool>());
             Assert.Equal("Unauthorized: X-Api-Key header gerekli", (await McpLogin(_factory.Client(), null))["message"]!.GetValue<string>());
         }
 

@@ -46,7 +46,7 @@ namespace Dashboard.Backend.BLL.Managers
 
         /// <summary>
         /// A token for the key's owner that carries only the key's ApiKeyPermissions claims; a
-        /// deleted, expired or unknown key, or an inactive owner, is refused.
+        /// deleted, expired or unknown key, one without permissions, or an inactive owner, is refused.
         /// </summary>
         public async Task<GenericResponse<AccessToken?>> LoginWithApiKeyAsync(string apiKey, HttpRequest request)
         {
@@ -54,7 +54,8 @@ namespace Dashboard.Backend.BLL.Managers
             var hash = HashingHelper.HashApiKey(apiKey);
             var key = await _context.ApiKeys.Include(k => k.Claims).FirstOrDefaultAsync(k => k.APK_KeyHash == hash && k.APK_Status);
             var user = key == null ? null : await _context.Users.FirstOrDefaultAsync(u => u.USR_ID == key.APK_UserID && u.USR_Status);
-            if (key == null || user == null || key.APK_ExpiresAt <= DateTime.Now)
+            // A key left with no permission would give a token the AI endpoints treat as a user's own.
+            if (key == null || user == null || key.APK_ExpiresAt <= DateTime.Now || key.Claims.Count == 0)
             {
                 res.message = "Unauthorized: geçersiz veya süresi dolmuş API anahtarı";
                 return res;
