@@ -37,24 +37,6 @@ namespace Dashboard.Backend.Tests
             return _factory.Client((await McpLogin(_factory.Client(), key["key"]!.GetValue<string>()))["data"]!["token"]!.GetValue<string>());
         }
 
-        /// <summary>Places a text component holding the value on the page; answers the placed component's id.</summary>
-        private static async Task<int> Place(HttpClient admin, int page, string value)
-        {
-            var component = (await Post(admin, "/component/createwithchildren", new
-            {
-                name = "Metin", slug = Unique("metin"), typeId = 1, order = 1,
-                children = new object[] { new { name = "İçerik", slug = "icerik", typeId = 1, order = 1 } }
-            }))["data"]!.GetValue<int>();
-            var child = (await Get(admin, "/component/getbyid?id=" + component))["data"]!["children"]![0]!["id"]!.GetValue<int>();
-            var container = (await Post(admin, "/container/addcontainer", new { pageId = page, name = "Alan" }))["data"]!["id"]!.GetValue<int>();
-            var placed = await Post(admin, "/pagecomponent/add", new
-            {
-                pageID = page, componentID = component, name = "Metin", status = "1", containerId = container,
-                childComponents = new object[] { new { componentID = child, value } }
-            });
-            return placed["data"]!["childComponents"]![0]!["id"]!.GetValue<int>();
-        }
-
         [Fact]
         public async Task ApiKeys_CreateAddListUpdateClaimsAndDelete()
         {
@@ -116,7 +98,7 @@ namespace Dashboard.Backend.Tests
             var title = Unique("Kurumsal");
             var parent = await PublishTests.NewPage(admin, title);
             var child = await PublishTests.NewPage(admin, title + " Ekip", parent);
-            var pcom = await Place(admin, child, "Ekibimiz\u00a0İstanbul'da çalışır; İstanbulluyuz");
+            var pcom = (await PublishTests.Place(admin, child, "Ekibimiz\u00a0İstanbul'da çalışır; İstanbulluyuz"))["childComponents"]![0]!["id"]!.GetValue<int>();
 
             var found = (await Get(agent, "/ai/page/search?q=" + title))["data"]!.AsArray();
             var fullSlug = found.Single(p => p!["pageId"]!.GetValue<int>() == child)!["fullSlug"]!.GetValue<string>();
@@ -181,8 +163,8 @@ namespace Dashboard.Backend.Tests
             var keyword = Unique("anahtar");
             var parent = await PublishTests.NewPage(admin, keyword + " Ana");
             var child = await PublishTests.NewPage(admin, keyword + " Alt", parent);
-            await Place(admin, parent, $"<h1>{keyword}</h1><p>Bir iki üç.</p>");
-            await Place(admin, child, $"<p>{keyword} <a href=\"/site/calls\">iyi</a> <a href=\"/yok\">kırık</a> <img src=\"/a.png\"></p>");
+            await PublishTests.Place(admin, parent, $"<h1>{keyword}</h1><p>Bir iki üç.</p>");
+            await PublishTests.Place(admin, child, $"<p>{keyword} <a href=\"/site/calls\">iyi</a> <a href=\"/yok\">kırık</a> <img src=\"/a.png\"></p>");
 
             var audit = (await Post(agent, "/ai/seo/audit", new { rootPageId = parent, includeDrafts = true, checks = new[] { "missing_description" } }))["data"]!;
             Assert.Equal(2, audit["results"]![0]!["count"]!.GetValue<int>());

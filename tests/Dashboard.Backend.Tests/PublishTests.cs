@@ -25,10 +25,9 @@ namespace Dashboard.Backend.Tests
             return (await Post(admin, "/page/Add", new { title, slug = Unique("sayfa"), typeId, status = 1, parentId, lang = "tr" }))["data"]!["paG_ID"]!.GetValue<int>();
         }
 
-        /// <summary>A page holding a container with a banner whose title is "Merhaba"; answers the three ids.</summary>
-        private static async Task<(int Page, int Container, int Pcom)> PageWithBanner(HttpClient admin, string title)
+        /// <summary>Places a text component whose one field holds the value on the page, in a new container; answers the placed component.</summary>
+        internal static async Task<JsonNode> Place(HttpClient admin, int page, string value)
         {
-            var page = await NewPage(admin, title);
             var container = (await Post(admin, "/container/addcontainer", new { pageId = page, name = "Alan" }))["data"]!["id"]!.GetValue<int>();
             var component = (await Post(admin, "/component/createwithchildren", new
             {
@@ -36,12 +35,11 @@ namespace Dashboard.Backend.Tests
                 children = new object[] { new { name = "Başlık", slug = "title", typeId = 1, order = 1 } }
             }))["data"]!.GetValue<int>();
             var child = (await Get(admin, "/component/getbyid?id=" + component))["data"]!["children"]![0]!["id"]!.GetValue<int>();
-            var pcom = (await Post(admin, "/pagecomponent/add", new
+            return (await Post(admin, "/pagecomponent/add", new
             {
                 pageID = page, componentID = component, name = "Banner", status = "1", containerId = container,
-                childComponents = new object[] { new { componentID = child, value = "Merhaba" } }
-            }))["data"]!["id"]!.GetValue<int>();
-            return (page, container, pcom);
+                childComponents = new object[] { new { componentID = child, value } }
+            }))["data"]!;
         }
 
         private static async Task<string> ProdBannerTitle(HttpClient prodAdmin, int page) =>
@@ -67,7 +65,8 @@ namespace Dashboard.Backend.Tests
             await prod.BecomeNextServer();
             await admin.PostAsync("/publish/rejectallpackages", null);
 
-            var (page, _, pcom) = await PageWithBanner(admin, "Taslak Sayfa");
+            var page = await NewPage(admin, "Taslak Sayfa");
+            var pcom = (await Place(admin, page, "Merhaba"))["id"]!.GetValue<int>();
             var pack = await AddPackage(admin, 1, page);
             Assert.Contains(await Packages(admin, 0), p => p!["id"]!.GetValue<int>() == pack);
             var detailed = (await Json(await admin.PostAsync("/publish/List?status=0", null)))["data"]!["objects"]!.AsArray();
@@ -123,7 +122,8 @@ namespace Dashboard.Backend.Tests
             await prod.BecomeNextServer();
             var prodAdmin = prod.Client(await prod.Token());
 
-            var (page, _, _) = await PageWithBanner(admin, "Ana Sayfa");
+            var page = await NewPage(admin, "Ana Sayfa");
+            await Place(admin, page, "Merhaba");
             var all = await Get(admin, "/publish/syncallpage?id=" + page);
             Assert.True(all["status"]!.GetValue<bool>(), all.ToJsonString());
             Assert.Equal("Merhaba", await ProdBannerTitle(prodAdmin, page));
