@@ -531,6 +531,7 @@ namespace Dashboard.Backend.Controllers
                     PageComponentAddModel _ekle = new PageComponentAddModel()
                     {
                         Name = _subitem.COM_Name,
+                        TypeSlug = _subitem.ComponentType?.CMT_Slug,
                         Order = (int)_subitem.COM_Order,
                         ComponentID = _subitem.COM_ID,
                         PageID = comres.Data.PCOM_PageID,

@@ -157,7 +157,7 @@ namespace Dashboard.Backend.Controllers
                         // 1. Son onaylı versiyon var mı bak (Veritabanından)
                         // 2. Varsa JSON verisini at, yoksa versiyon yoktur, sayfayı çekmek için status = 0 olan bir JSON oluştur.
                         
-                        var prevPackData = (await _publishService.GetLastApprovedPackageByPageIdAsync(pack.PACK_PageID.GetValueOrDefault())).Data;
+                        var prevPackData = (await _publishService.GetLastApprovedPackageByPageIdAsync(pack.PACK_PageID.GetValueOrDefault(), pack.PACK_ID)).Data;
                         PageModel updatedPack;
 
                         if (prevPackData == null)
@@ -186,7 +186,7 @@ namespace Dashboard.Backend.Controllers
                     }
                     else if (pack.PACK_Type == 2)
                     {
-                        var prevPackData = (await _publishService.GetLastApprovedPackageByMenuIdAsync(pack.PACK_MenuID.GetValueOrDefault())).Data;
+                        var prevPackData = (await _publishService.GetLastApprovedPackageByMenuIdAsync(pack.PACK_MenuID.GetValueOrDefault(), pack.PACK_ID)).Data;
                         MenuModel updatedPack;
 
                         if (prevPackData == null)
@@ -205,7 +205,7 @@ namespace Dashboard.Backend.Controllers
                     }
                     else if (pack.PACK_Type == 3)
                     {
-                        var prevPackData = (await _publishService.GetLastApprovedPackageByFileIdAsync(pack.PACK_FileID.GetValueOrDefault())).Data;
+                        var prevPackData = (await _publishService.GetLastApprovedPackageByFileIdAsync(pack.PACK_FileID.GetValueOrDefault(), pack.PACK_ID)).Data;
                         FileModel updatedPack;
 
                         if (prevPackData == null)
@@ -224,7 +224,7 @@ namespace Dashboard.Backend.Controllers
                     }
                     else if (pack.PACK_Type == 4)
                     {
-                        var prevPackData = (await _publishService.GetLastApprovedPackageBySettingIdAsync(pack.PACK_SettingID.GetValueOrDefault())).Data;
+                        var prevPackData = (await _publishService.GetLastApprovedPackageBySettingIdAsync(pack.PACK_SettingID.GetValueOrDefault(), pack.PACK_ID)).Data;
                         SettingModel updatedPack;
 
                         if (prevPackData == null)
@@ -244,7 +244,7 @@ namespace Dashboard.Backend.Controllers
                     }
                     else if (pack.PACK_Type == 5)
                     {
-                        var prevPackData = (await _publishService.GetLastApprovedPackageByPcomIdAsync(pack.PACK_PcomID.GetValueOrDefault())).Data;
+                        var prevPackData = (await _publishService.GetLastApprovedPackageByPcomIdAsync(pack.PACK_PcomID.GetValueOrDefault(), pack.PACK_ID)).Data;
                         PcomModel updatedPack;
 
                         if (prevPackData == null)

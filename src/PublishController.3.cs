@@ -276,7 +276,7 @@ namespace Dashboard.Backend.Controllers
 			}
 			if (menu.parentID != null)
 			{
-				if (_menuService.GetById((int)menu.parentID) == null)
+				if (_menuService.GetById((int)menu.parentID).Data == null)
 				{
 					result.status = false;
 					result.error = Messages.PublishNotConfirmedParent;

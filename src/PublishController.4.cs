@@ -508,7 +508,7 @@ public partial class PublishController : ControllerBase
         }
 
         var data = await _publishService.GetPageComponentByIdAsync(id);
-        if (data != null)
+        if (data.Data != null)
         {
             var pcomModel = new PcomModel(data.Data);
             // Container bağımlılıkları hedefte de kurulsun diye paket zinciri modele bağlanıyor.

@@ -81,7 +81,7 @@ public partial class PublishController : ControllerBase
                 }
 
                 var user2 = _userService.GetById(package.PACK_UserID);
-                if (user2 is not null)
+                if (user2.Data is not null)
                 {
                     vm.username = user2.Data.USR_Email;
                 }

@@ -74,7 +74,7 @@ namespace Dashboard.Backend.Controllers
                 {
                     PackModel model = new PackModel(package);
                     var uslResult = _userService.GetById(package.PACK_UserID);
-                    if (uslResult!=null)
+                    if (uslResult.Data!=null)
                     {
                        model.username = uslResult.Data.USR_Email;
                     }

@@ -100,12 +100,13 @@ namespace Dashboard.Backend.Tests
             var child = await PublishTests.NewPage(admin, title + " Ekip", parent);
             var pcom = (await PublishTests.Place(admin, child, "Ekibimiz\u00a0İstanbul'da çalışır; İstanbulluyuz"))["childComponents"]![0]!["id"]!.GetValue<int>();
 
-            var found = (await Get(agent, "/ai/page/search?q=" + title))["data"]!.AsArray();
+            var found = (await Get(agent, "/ai/page/search?q=" + title.ToLowerInvariant()))["data"]!.AsArray();
             var fullSlug = found.Single(p => p!["pageId"]!.GetValue<int>() == child)!["fullSlug"]!.GetValue<string>();
             Assert.Equal(child, (await Get(agent, "/ai/page/resolve?path=/" + fullSlug))["data"]!["pageId"]!.GetValue<int>());
 
             var search = await Post(agent, "/ai/content/search", new { query = "Ekibimiz İstanbul", rootPageId = parent });
             Assert.Equal(pcom, search["data"]!["matches"]![0]!["pcomId"]!.GetValue<int>());
+            Assert.Contains((await Post(agent, "/ai/content/search", new { query = "ekibimiz" }))["data"]!["matches"]!.AsArray(), m => m!["pcomId"]!.GetValue<int>() == pcom);
             Assert.Contains("U+00A0", (await Get(agent, "/ai/content/pcom/" + pcom))["data"]!["codepointDebug"]!["value"]!.GetValue<string>());
 
             var preview = await Post(agent, "/ai/content/replace", new { pcomIds = new[] { pcom }, find = "İstanbul", replaceWith = "Ankara", wholeWord = true });
@@ -114,6 +115,12 @@ namespace Dashboard.Backend.Tests
 
             await Post(agent, "/ai/content/replace", new { pcomIds = new[] { pcom }, find = "İstanbul", replaceWith = "Ankara", wholeWord = true, dryRun = false });
             Assert.Equal("Ekibimiz\u00a0Ankara'da çalışır; İstanbulluyuz", (await Get(agent, "/ai/content/pcom/" + pcom))["data"]!["value"]!.GetValue<string>());
+
+            var rootPcom = (await PublishTests.Place(admin, parent, "Ankara ofisi"))["childComponents"]![0]!["id"]!.GetValue<int>();
+            var replaced = await Post(agent, "/ai/content/replace", new { rootPageId = parent, find = "Ankara", replaceWith = "İzmir", dryRun = false });
+            Assert.Equal(2, replaced["data"]!["totalChanged"]!.GetValue<int>());
+            Assert.Equal("İzmir ofisi", (await Get(agent, "/ai/content/pcom/" + rootPcom))["data"]!["value"]!.GetValue<string>());
+            Assert.Equal("Ekibimiz\u00a0İzmir'da çalışır; İstanbulluyuz", (await Get(agent, "/ai/content/pcom/" + pcom))["data"]!["value"]!.GetValue<string>());
         }
 
         [Fact]

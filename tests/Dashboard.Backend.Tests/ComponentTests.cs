@@ -67,7 +67,7 @@ namespace Dashboard.Backend.Tests
             var batch = await Post(admin, "/component/createbatch", new object[] { new { name = "A", slug = Unique("a"), typeId = 1 }, new { name = "B", slug, typeId = 1 } });
             Assert.Equal(new[] { true, false }, batch["data"]!.AsArray().Select(r => r!["success"]!.GetValue<bool>()));
             Assert.Contains((await Get(admin, "/component/getall?parentID=0&onlyActive=true"))["data"]!.AsArray(), c => c!["id"]!.GetValue<int>() == single);
-            Assert.Equal(2, (await Get(admin, "/component/getall?parentID=" + id))["data"]!.AsArray().Count);
+            Assert.Equal(new[] { "text", "image" }, (await Get(admin, "/component/getall?parentID=" + id))["data"]!.AsArray().Select(c => c!["typeSlug"]!.GetValue<string>()));
 
             var export = JsonNode.Parse(await admin.GetStringAsync("/component/exportwithchildren?id=" + id))!;
             Assert.Equal(slug, export["Slug"]!.GetValue<string>());
@@ -155,6 +155,31 @@ namespace Dashboard.Backend.Tests
         }
 
         [Fact]
+        public async Task PlaceComponents_AddKeepsDateNumberAndAltTextOfTheFields()
+        {
+            var admin = await Admin();
+            var component = (await Post(admin, "/component/createwithchildren", new
+            {
+                name = "Etkinlik", slug = Unique("etkinlik"), typeId = 1,
+                children = new object[]
+                {
+                    new { name = "Tarih", slug = "date", typeId = 5, order = 1 }, new { name = "Sayı", slug = "count", typeId = 4, order = 2 },
+                    new { name = "Görsel", slug = "image", typeId = 2, order = 3, properties = "{\"imageSize\":\"800,600\"}" }
+                }
+            }))["data"]!.GetValue<int>();
+            var fields = (await Get(admin, "/component/getbyid?id=" + component))["data"]!["children"]!.AsArray().Select(c => c!["id"]!.GetValue<int>()).ToList();
+            var (page, container) = await Page(admin);
+            await Post(admin, "/pagecomponent/add", new
+            {
+                pageID = page, componentID = component, name = "Etkinlik", status = "1", containerId = container,
+                childComponents = new object[] { new { componentID = fields[0], value = "2025-01-31" }, new { componentID = fields[1], value = "42" }, new { componentID = fields[2], value = "/uploads/a.png", valueTag = "Afiş" } }
+            });
+            var read = (await Tree(admin, page))[0]!["childComponents"]!.AsArray();
+            Assert.Equal(new[] { "2025-01-31", "42", "/uploads/a.png" }, read.Select(c => c!["value"]!.GetValue<string>()));
+            Assert.Equal("Afiş", read[2]!["valuetag"]!.GetValue<string>());
+        }
+
+        [Fact]
         public async Task EditPlacedComponents_ValuesNameStatusOrderAndDelete()
         {
             var admin = await Admin();
@@ -191,6 +216,23 @@ namespace Dashboard.Backend.Tests
             Assert.True((await Get(admin, $"/pagecomponent/delete?containerId={container}&pageComponentID={firstId}"))["success"]!.GetValue<bool>());
             Assert.Single(await Tree(admin, page));
             Assert.Equal("Bileşen bulunamadı", (await Get(admin, $"/pagecomponent/delete?containerId={container}&pageComponentID={firstId}"))["message"]!.GetValue<string>());
+        }
+
+        [Fact]
+        public async Task PlacedComponents_ListedInParallel_EachAnswersItsFullList()
+        {
+            var admin = await Admin();
+            var (banner, _) = await Banner(admin);
+            var pages = new List<int>();
+            for (var i = 0; i < 2; i++)
+            {
+                var (page, container) = await Page(admin);
+                await Place(admin, page, container, banner);
+                await Place(admin, page, container, banner);
+                pages.Add(page);
+            }
+            var lists = await Task.WhenAll(Enumerable.Range(0, 20).Select(i => Get(admin, $"/pagecomponent/list?pageID={pages[i % 2]}")));
+            Assert.All(lists, list => Assert.Equal(2, list["data"]!.AsArray().Count));
         }
 
         [Fact]

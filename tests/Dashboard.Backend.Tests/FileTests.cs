@@ -80,6 +80,7 @@ namespace Dashboard.Backend.Tests
 
             var soft = await Upload(admin, "/file/softupload", new() { ["typeId"] = folder.ToString(), ["saveName"] = "true" }, "files", ("rapor.txt", "yeni"));
             Assert.Equal("Bu isimde bir dosya bu klasörde zaten mevcut.", soft["data"]![0]!["message"]!.GetValue<string>());
+            await admin.PostAsync("/file/editfolder", new FormUrlEncodedContent(new Dictionary<string, string> { ["id"] = folder.ToString(), ["name"] = folderName + " Eski" }));
             await Upload(admin, "/file/uploadfile", new() { ["typeId"] = folder.ToString(), ["saveName"] = "true" }, "files", ("rapor.txt", "yeni"));
             Assert.Equal("yeni", OnDisk(links[0]));
             var numbered = await Upload(admin, "/file/uploadfile", new() { ["typeId"] = folder.ToString(), ["numberName"] = "true" }, "files", ("x.txt", "3"));
@@ -116,9 +117,10 @@ namespace Dashboard.Backend.Tests
         public async Task MultipleFileGroup_UploadAddUrlEditOrderAndFolder()
         {
             var admin = await Admin();
+            var other = await Folder(admin, Unique("Hedef"));
             var group = await Group(admin);
             var folder = (await Get(admin, "/multiplefile/folder?pcomId=" + group))["data"]!;
-            var other = await Folder(admin, Unique("Hedef"));
+            Assert.StartsWith("/uploads/Sayfa Dosyaları/", folder["path"]!.GetValue<string>());
             Assert.True((await Post(admin, "/multiplefile/setfolder", new { pcomId = group, folderId = other }))["success"]!.GetValue<bool>());
             Assert.Equal(other, (await Get(admin, "/multiplefile/folder?pcomId=" + group))["data"]!["id"]!.GetValue<int>());
             Assert.NotEqual(other, folder["id"]!.GetValue<int>());

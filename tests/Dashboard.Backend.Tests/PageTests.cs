@@ -162,13 +162,15 @@ namespace Dashboard.Backend.Tests
         {
             var admin = await Admin();
             var typeId = await PageType(admin, Component());
-            var page = await AddPageId(admin, Unique("silinecek"), typeId);
+            var tag = "<meta property=\"og:title\" content=\"Silinecek\">";
+            var page = (await Post(admin, "/page/Add", new { title = "silinecek", slug = Unique("silinecek"), typeId, status = 1, order = 1, lang = "tr", extraMetaTag = tag }))["data"]!["paG_ID"]!.GetValue<int>();
             var sub = await AddPageId(admin, "alt", typeId, page);
 
             await Get(admin, "/page/delete?pageID=" + page);
             Assert.Equal(-1, (await Get(admin, "/page/detail?pageID=" + page))["data"]!["status"]!.GetValue<int>());
             Assert.True((await Get(admin, "/page/recoverpage?pageID=" + page))["success"]!.GetValue<bool>());
             Assert.Equal(1, (await Get(admin, "/page/detail?pageID=" + page))["data"]!["status"]!.GetValue<int>());
+            Assert.Equal(tag, (await Get(admin, "/page/getbyid?id=" + page))["extraMetaTag"]!.GetValue<string>());
 
             Assert.True((await Get(admin, $"/page/delete?pageID={page}&isHardDelete=true"))["success"]!.GetValue<bool>());
             Assert.False((await Get(admin, "/page/detail?pageID=" + sub))["success"]!.GetValue<bool>());

@@ -99,19 +99,39 @@ namespace Dashboard.Backend.Tests
         }
 
         [Fact]
-        public async Task Withdraw_WithoutApprovedVersion_TakesThePageOffProd()
+        public async Task Withdraw_SendsThePreviousApprovedVersion_OrTakesThePageOffProd()
         {
             var admin = await Admin();
             using var prod = new ProdInstance(_factory);
             await prod.BecomeNextServer();
+            var prodAdmin = prod.Client(await prod.Token());
             var page = await NewPage(admin, "Geri Çekilen");
-            await Get(admin, "/publish/syncpage?id=" + page);
-            var pack = await AddPackage(admin, 1, page);
+            var first = await AddPackage(admin, 1, page);
+            await Post(admin, "/publish/approve", new { id = first, type = 1 });
+            var typeId = (await Get(admin, "/page/getbyid?id=" + page))["typeId"]!.GetValue<int>();
+            await Post(admin, "/page/edit", new { id = page, title = "Yeni Başlık", slug = Unique("s"), typeId, status = 1, lang = "tr" });
+            var second = await AddPackage(admin, 1, page);
+            await Post(admin, "/publish/approve", new { id = second, type = 1 });
 
-            var withdrawn = await Post(admin, "/publish/approve", new { id = pack, type = -1 });
-
+            var withdrawn = await Post(admin, "/publish/approve", new { id = second, type = -1 });
             Assert.Equal("Paket geri çekildi ve onaysız hale getirildi.", withdrawn["data"]!["data"]!.GetValue<string>());
-            Assert.Equal(0, (await Get(prod.Client(await prod.Token()), "/page/getbyid?id=" + page))["status"]!.GetValue<int>());
+            Assert.Equal("Geri Çekilen", (await Get(prodAdmin, "/page/getbyid?id=" + page))["title"]!.GetValue<string>());
+
+            await Post(admin, "/publish/approve", new { id = first, type = -1 });
+            Assert.Equal(0, (await Get(prodAdmin, "/page/getbyid?id=" + page))["status"]!.GetValue<int>());
+        }
+
+        [Fact]
+        public async Task PackagesOfADeletedUser_AreStillListed()
+        {
+            var admin = await Admin();
+            var email = Unique("silinen") + "@dashboard.local";
+            var user = (await Post(admin, "/user/Add", new { email, password = "Pass123!", roleIds = new[] { 2 }, recaptcha = await _factory.CaptchaToken() }))["data"]!.GetValue<int>();
+            var pack = await AddPackage(_factory.Client(await _factory.Token(email, "Pass123!")), 1, await NewPage(admin, "Sahipsiz"));
+            await Get(admin, "/user/delete?userId=" + user);
+
+            Assert.Contains(await Packages(admin, 0), p => p!["id"]!.GetValue<int>() == pack);
+            Assert.Contains((await Json(await admin.PostAsync("/publish/List?status=0", null)))["data"]!["objects"]!.AsArray(), p => p!["id"]!.GetValue<int>() == pack);
         }
 
         [Fact]
@@ -128,8 +148,14 @@ namespace Dashboard.Backend.Tests
             Assert.True(all["status"]!.GetValue<bool>(), all.ToJsonString());
             Assert.Equal("Merhaba", await ProdBannerTitle(prodAdmin, page));
             Assert.Equal("Alan", (await Get(prodAdmin, $"/container/containerlist?pageID={page}&showpassives=true"))["data"]![0]!["name"]!.GetValue<string>());
+            var container = (await Get(prodAdmin, $"/container/containerlist?pageID={page}&showpassives=true"))["data"]![0]!["id"]!.GetValue<int>();
+            Assert.True((await Get(admin, "/publish/synccontainer?id=" + container))["status"]!.GetValue<bool>());
+            Assert.Equal("Merhaba", await ProdBannerTitle(prodAdmin, page));
+            Assert.Equal("İçerik bulunamadı", (await Get(admin, "/publish/syncpcom?id=999999"))["error"]!.GetValue<string>());
 
             var menu = (await Json(await admin.PostAsync("/menu/create", new FormUrlEncodedContent(new Dictionary<string, string> { ["menuDto.title"] = "Kurumsal", ["menuDto.order"] = "1", ["menuDto.status"] = "1" }))))["data"]!["id"]!.GetValue<int>();
+            var subMenu = (await Json(await admin.PostAsync("/menu/create", new FormUrlEncodedContent(new Dictionary<string, string> { ["menuDto.title"] = "Ekip", ["menuDto.parentId"] = menu.ToString(), ["menuDto.order"] = "1", ["menuDto.status"] = "1" }))))["data"]!["id"]!.GetValue<int>();
+            Assert.False((await Get(admin, "/publish/syncmenu?id=" + subMenu))["status"]!.GetValue<bool>());
             Assert.True((await Get(admin, "/publish/syncmenu?id=" + menu))["status"]!.GetValue<bool>());
             Assert.Contains((await Get(prodAdmin, "/menu/getall"))["data"]!.AsArray(), m => m!["title"]!.GetValue<string>() == "Kurumsal");
 

@@ -63,9 +63,11 @@ namespace Dashboard.Backend.BLL.Managers
                     continue;
                 }
 
+                // A replacement is written where the record's link points, which a folder rename leaves as it was.
+                var target = existing?.FL_Link.Substring("uploads/".Length) ?? slugPath + "/" + storedName;
                 foreach (var root in _baseConfig.UploadPath.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
                 {
-                    await _fileService.UploadFile(posted, SafePathHelper.Combine(root, slugPath), storedName);
+                    await _fileService.UploadFile(posted, SafePathHelper.Combine(root, Path.GetDirectoryName(target)), Path.GetFileName(target));
                 }
                 var file = existing ?? new File
                 {

@@ -2,20 +2,17 @@ using System.Linq.Expressions;
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
+using Microsoft.EntityFrameworkCore;
 
 namespace Dashboard.Backend.BLL.Services
 {
     public class ComponentService : EfEntityRepository<Component>, IComponentService
     {
-        public ComponentService(DashboardContext context) : base(context)
-        {
-        }
-
         public ServiceResult<List<Component>> GetList(Expression<Func<Component, bool>>? predicate = null)
         {
-            return new ServiceResult<List<Component>> { Success = true, Data = Where(predicate).OrderBy(c => c.COM_Order).ThenBy(c => c.COM_ID).ToList() };
+            var query = Query.Include(c => c.ComponentType);
+            return new ServiceResult<List<Component>> { Success = true, Data = (predicate == null ? query : query.Where(predicate)).OrderBy(c => c.COM_Order).ThenBy(c => c.COM_ID).ToList() };
         }
 
         public ServiceResult<Component> GetById(int id) => GetByPredicate(c => c.COM_ID == id);

@@ -1,17 +1,12 @@
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
 
 namespace Dashboard.Backend.BLL.Services
 {
     public class ComponentTypeService : EfEntityRepository<ComponentType>, IComponentTypeService
     {
-        public ComponentTypeService(DashboardContext context) : base(context)
-        {
-        }
-
         public ServiceResult<List<ComponentType>> GetList()
         {
             return new ServiceResult<List<ComponentType>> { Success = true, Data = Query.ToList() };

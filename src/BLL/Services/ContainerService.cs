@@ -2,17 +2,12 @@ using System.Linq.Expressions;
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
 
 namespace Dashboard.Backend.BLL.Services
 {
     public class ContainerService : EfEntityRepository<Container>, IContainerService
     {
-        public ContainerService(DashboardContext context) : base(context)
-        {
-        }
-
         public Task<ServiceResult<List<Container>>> GetListByPageIdAsync(int pageId)
         {
             var containers = Query.Where(c => c.CON_PageID == pageId && c.CON_ParentID == null).OrderBy(c => c.CON_Order).ThenBy(c => c.CON_ID).ToList();

@@ -2,7 +2,6 @@ using System.Linq.Expressions;
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
-using Dashboard.Backend.DAL.Data.Services;
 using File = Dashboard.Backend.DAL.Entity.File;
 
 namespace Dashboard.Backend.BLL.Services
@@ -11,10 +10,6 @@ namespace Dashboard.Backend.BLL.Services
     {
         private static readonly object NumberLock = new();
         private static int _lastNumber;
-
-        public FileService(DashboardContext context) : base(context)
-        {
-        }
 
         public ServiceResult<File> GetById(int id)
         {

@@ -2,17 +2,12 @@ using System.Linq.Expressions;
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
 
 namespace Dashboard.Backend.BLL.Services
 {
     public class FileTypeService : EfEntityRepository<FileType>, IFileTypeService
     {
-        public FileTypeService(DashboardContext context) : base(context)
-        {
-        }
-
         private static ServiceResult<FileType> One(FileType folder)
         {
             return folder == null

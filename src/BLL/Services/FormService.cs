@@ -1,7 +1,6 @@
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
 using Microsoft.EntityFrameworkCore;
 
@@ -9,10 +8,6 @@ namespace Dashboard.Backend.BLL.Services
 {
     public class FormService : EfEntityRepository<Form>, IFormService
     {
-        public FormService(DashboardContext context) : base(context)
-        {
-        }
-
         public ServiceResult<Form> GetById(int id)
         {
             var form = Query.Include(f => f.FormDatas).FirstOrDefault(f => f.FRM_ID == id);
@@ -25,9 +20,9 @@ namespace Dashboard.Backend.BLL.Services
         {
             form.FRM_ID = 0;
             form.FormDatas.ForEach(d => d.FDT_ID = 0);
-            Context.Forms.Add(form);
-            await Context.SaveChangesAsync();
-            Context.ChangeTracker.Clear();
+            await using var context = Context;
+            context.Forms.Add(form);
+            await context.SaveChangesAsync();
             return new ServiceResult<Form> { Success = true, Data = form };
         }
 
@@ -38,14 +33,14 @@ namespace Dashboard.Backend.BLL.Services
                 return new ServiceResult<bool> { Message = "Form bulunamadı" };
             }
 
+            await using var context = Context;
             if (form.FormDatas.Count > 0)
             {
-                await Context.FormDatas.Where(d => d.FDT_FormID == form.FRM_ID).ExecuteDeleteAsync();
-                form.FormDatas.ForEach(d => { d.FDT_ID = 0; d.FDT_FormID = form.FRM_ID; Context.FormDatas.Add(d); });
+                await context.FormDatas.Where(d => d.FDT_FormID == form.FRM_ID).ExecuteDeleteAsync();
+                form.FormDatas.ForEach(d => { d.FDT_ID = 0; d.FDT_FormID = form.FRM_ID; context.FormDatas.Add(d); });
             }
-            Context.Entry(form).State = EntityState.Modified;
-            await Context.SaveChangesAsync();
-            Context.ChangeTracker.Clear();
+            context.Entry(form).State = EntityState.Modified;
+            await context.SaveChangesAsync();
             return new ServiceResult<bool> { Success = true, Data = true };
         }
 

@@ -1,17 +1,12 @@
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
 
 namespace Dashboard.Backend.BLL.Services
 {
     public class MenuService : EfEntityRepository<Menu>, IMenuService
     {
-        public MenuService(DashboardContext context) : base(context)
-        {
-        }
-
         public Task<ServiceResult<List<Menu>>> GetList()
         {
             var menus = Query.ToList();

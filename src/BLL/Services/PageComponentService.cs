@@ -2,7 +2,6 @@ using System.Linq.Expressions;
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
 using Microsoft.EntityFrameworkCore;
 
@@ -10,10 +9,6 @@ namespace Dashboard.Backend.BLL.Services
 {
     public class PageComponentService : EfEntityRepository<PageComponent>, IPageComponentService
     {
-        public PageComponentService(DashboardContext context) : base(context)
-        {
-        }
-
         private List<PageComponent> Load(Expression<Func<PageComponent, bool>>? predicate)
         {
             var query = Query.Include(p => p.PComponent).ThenInclude(c => c.ComponentType);

@@ -2,17 +2,12 @@ using System.Linq.Expressions;
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
 
 namespace Dashboard.Backend.BLL.Services
 {
     public class PageService : EfEntityRepository<Page>, IPageService
     {
-        public PageService(DashboardContext context) : base(context)
-        {
-        }
-
         public IEnumerable<T> GetPageListWithPredicateWithSelect<T>(Expression<Func<Page, bool>> predicate, Func<Page, T> selector)
         {
             return Where(predicate).Select(selector).ToList();

@@ -1,7 +1,6 @@
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
 
 namespace Dashboard.Backend.BLL.Services
@@ -9,10 +8,6 @@ namespace Dashboard.Backend.BLL.Services
     /// <summary>Its writes finish before they return, so a caller that does not await them is safe.</summary>
     public class PageTypeService : EfEntityRepository<PageType>, IPageTypeService
     {
-        public PageTypeService(DashboardContext context) : base(context)
-        {
-        }
-
         public PageType GetById(int id) => Query.FirstOrDefault(t => t.PGT_ID == id);
 
         public Task<ServiceResult<List<PageType>>> GetList()

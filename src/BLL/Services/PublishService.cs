@@ -6,7 +6,6 @@ using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Helpers;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
 using Entities.Dtos.PFile;
 using Entities.Dtos.PMenu;
@@ -22,10 +21,6 @@ namespace Dashboard.Backend.BLL.Services
 {
     public class PublishService : EfEntityRepository<Package>, IPublishService
     {
-        public PublishService(DashboardContext context) : base(context)
-        {
-        }
-
         private static ServiceResult<T> Found<T>(T data, string missing) =>
             data == null ? new ServiceResult<T> { Message = missing } : new ServiceResult<T> { Success = true, Data = data };
 
@@ -119,18 +114,19 @@ namespace Dashboard.Backend.BLL.Services
             return Task.CompletedTask;
         }
 
-        private Task<ServiceResult<Package>> LastApproved(Expression<Func<Package, bool>> predicate) =>
-            Task.FromResult(Found(Query.Where(p => p.PACK_Status == 1).Where(predicate).OrderByDescending(p => p.PACK_ApproveDate).ThenByDescending(p => p.PACK_ID).FirstOrDefault(), "Onaylı paket bulunamadı"));
+        /// <summary>The newest approved package other than the given one (the one being withdrawn).</summary>
+        private Task<ServiceResult<Package>> LastApproved(int exceptPackageId, Expression<Func<Package, bool>> predicate) =>
+            Task.FromResult(Found(Query.Where(p => p.PACK_Status == 1 && p.PACK_ID != exceptPackageId).Where(predicate).OrderByDescending(p => p.PACK_ApproveDate).ThenByDescending(p => p.PACK_ID).FirstOrDefault(), "Onaylı paket bulunamadı"));
 
-        public Task<ServiceResult<Package>> GetLastApprovedPackageByPageIdAsync(int pageId) => LastApproved(p => p.PACK_Type == PackTypes.Page && p.PACK_PageID == pageId);
+        public Task<ServiceResult<Package>> GetLastApprovedPackageByPageIdAsync(int pageId, int exceptPackageId) => LastApproved(exceptPackageId, p => p.PACK_Type == PackTypes.Page && p.PACK_PageID == pageId);
 
-        public Task<ServiceResult<Package>> GetLastApprovedPackageByMenuIdAsync(int menuId) => LastApproved(p => p.PACK_MenuID == menuId);
+        public Task<ServiceResult<Package>> GetLastApprovedPackageByMenuIdAsync(int menuId, int exceptPackageId) => LastApproved(exceptPackageId, p => p.PACK_MenuID == menuId);
 
-        public Task<ServiceResult<Package>> GetLastApprovedPackageByFileIdAsync(int fileId) => LastApproved(p => p.PACK_FileID == fileId);
+        public Task<ServiceResult<Package>> GetLastApprovedPackageByFileIdAsync(int fileId, int exceptPackageId) => LastApproved(exceptPackageId, p => p.PACK_FileID == fileId);
 
-        public Task<ServiceResult<Package>> GetLastApprovedPackageBySettingIdAsync(int settingId) => LastApproved(p => p.PACK_SettingID == settingId);
+        public Task<ServiceResult<Package>> GetLastApprovedPackageBySettingIdAsync(int settingId, int exceptPackageId) => LastApproved(exceptPackageId, p => p.PACK_SettingID == settingId);
 
-        public Task<ServiceResult<Package>> GetLastApprovedPackageByPcomIdAsync(int pcomId) => LastApproved(p => p.PACK_Type == PackTypes.Component && p.PACK_PcomID == pcomId);
+        public Task<ServiceResult<Package>> GetLastApprovedPackageByPcomIdAsync(int pcomId, int exceptPackageId) => LastApproved(exceptPackageId, p => p.PACK_Type == PackTypes.Component && p.PACK_PcomID == pcomId);
 
         public ServiceResult<List<Menu>> GetMenuList() => new() { Success = true, Data = Context.Menus.AsNoTracking().ToList() };
 
@@ -156,7 +152,8 @@ namespace Dashboard.Backend.BLL.Services
         {
             try
             {
-                var connection = Context.Database.GetDbConnection();
+                await using var context = Context;
+                var connection = context.Database.GetDbConnection();
                 if (connection.State != System.Data.ConnectionState.Open)
                 {
                     await connection.OpenAsync();

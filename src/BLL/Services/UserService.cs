@@ -2,17 +2,12 @@ using System.Linq.Expressions;
 using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
 
 namespace Dashboard.Backend.BLL.Services
 {
     public class UserService : EfEntityRepository<User>, IUserService
     {
-        public UserService(DashboardContext context) : base(context)
-        {
-        }
-
         public ServiceResult<User> GetById(int id)
         {
             var user = Query.FirstOrDefault(u => u.USR_ID == id);

@@ -2,7 +2,6 @@ using Dashboard.Backend.BLL.DTO.Response;
 using Dashboard.Backend.BLL.DTO.Version;
 using Dashboard.Backend.BLL.Interfaces.Services;
 using Dashboard.Backend.DAL.Concrete;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
 using Entities.Dtos.PPage;
 using Entities.Dtos.PPcom;
@@ -14,10 +13,6 @@ namespace Dashboard.Backend.BLL.Services
     public class VersionService : EfEntityRepository<VRSVersion>, IVersionService
     {
         public const int PageEntityType = 1;
-
-        public VersionService(DashboardContext context) : base(context)
-        {
-        }
 
         public Task<ServiceResult<VRSVersion>> CreateVersionAsync(VersionObjectType objectType, int objectId, VersionAction actionType, int createdById, string? note)
         {

@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using Dashboard.Backend.BLL.Interfaces.Repositories;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
 using Microsoft.EntityFrameworkCore;
 
@@ -8,10 +7,6 @@ namespace Dashboard.Backend.DAL.Concrete
 {
     public class ComponentRepository : EfEntityRepository<Component>, IComponentRepository
     {
-        public ComponentRepository(DashboardContext context) : base(context)
-        {
-        }
-
         public Component GetDetail(int componentId) => Get(c => c.COM_ID == componentId);
 
         public Component Get(Expression<Func<Component, bool>> predicate)

@@ -1,16 +1,11 @@
 using System.Linq.Expressions;
 using Dashboard.Backend.BLL.Interfaces.Repositories;
-using Dashboard.Backend.DAL.Data.Services;
 using Dashboard.Backend.DAL.Entity;
 
 namespace Dashboard.Backend.DAL.Concrete
 {
     public class ComponentTypeRepository : EfEntityRepository<ComponentType>, IComponentTypeRepository
     {
-        public ComponentTypeRepository(DashboardContext context) : base(context)
-        {
-        }
-
         public ComponentType Get(Expression<Func<ComponentType, bool>> predicate) => Query.FirstOrDefault(predicate);
     }
 }

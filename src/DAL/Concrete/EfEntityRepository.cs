@@ -5,42 +5,36 @@ using Microsoft.EntityFrameworkCore;
 namespace Dashboard.Backend.DAL.Concrete
 {
     /// <summary>
-    /// Data access that the services share. Reads are not tracked, and each write touches only the
-    /// entity given (not what its navigations hold), is saved at once and then forgotten, so a
-    /// service call never trips over an entity that an earlier call of the same request left in the
-    /// context.
+    /// Data access that the services share. The services hold no request state (some controllers keep
+    /// them in static fields across requests), so each operation works on a context of its own: reads
+    /// are not tracked, and each write touches only the entities given (not what their navigations
+    /// hold) and is saved at once.
     /// </summary>
     public abstract class EfEntityRepository<T> where T : class
     {
-        protected readonly DashboardContext Context;
+        /// <summary>A new context each time it is read, for one operation; a write disposes its own.</summary>
+        protected static DashboardContext Context => new DashboardContext();
 
-        protected EfEntityRepository(DashboardContext context)
-        {
-            Context = context;
-        }
-
-        protected IQueryable<T> Query => Context.Set<T>().AsNoTracking();
+        protected static IQueryable<T> Query => Context.Set<T>().AsNoTracking();
 
         protected List<T> Where(Expression<Func<T, bool>>? predicate) => (predicate == null ? Query : Query.Where(predicate)).ToList();
 
-        protected void Save(T entity, EntityState state)
+        protected void Insert(T entity) => Save(EntityState.Added, entity);
+
+        protected void Modify(T entity) => Save(EntityState.Modified, entity);
+
+        protected void Remove(T entity) => Save(EntityState.Deleted, entity);
+
+        protected void ModifyRange(List<T> entities) => Save(EntityState.Modified, entities.ToArray());
+
+        private static void Save(EntityState state, params T[] entities)
         {
-            Context.Entry(entity).State = state;
-            Context.SaveChanges();
-            Context.ChangeTracker.Clear();
-        }
-
-        protected void Insert(T entity) => Save(entity, EntityState.Added);
-
-        protected void Modify(T entity) => Save(entity, EntityState.Modified);
-
-        protected void Remove(T entity) => Save(entity, EntityState.Deleted);
-
-        protected void ModifyRange(List<T> entities)
-        {
-            Context.UpdateRange(entities);
-            Context.SaveChanges();
-            Context.ChangeTracker.Clear();
+            using var context = Context;
+            foreach (var entity in entities)
+            {
+                context.Entry(entity).State = state;
+            }
+            context.SaveChanges();
         }
     }
 }

@@ -18,11 +18,11 @@ namespace Dashboard.Backend.BLL.Interfaces.Services
         Task<ServiceResult<bool>> UpdatePackageAsync(Package package);
         Task UpdatePackagesRangeAsync(List<Package> packages);
         /// <summary>The newest approved package of a page, menu, file, setting or page component.</summary>
-        Task<ServiceResult<Package>> GetLastApprovedPackageByPageIdAsync(int pageId);
-        Task<ServiceResult<Package>> GetLastApprovedPackageByMenuIdAsync(int menuId);
-        Task<ServiceResult<Package>> GetLastApprovedPackageByFileIdAsync(int fileId);
-        Task<ServiceResult<Package>> GetLastApprovedPackageBySettingIdAsync(int settingId);
-        Task<ServiceResult<Package>> GetLastApprovedPackageByPcomIdAsync(int pcomId);
+        Task<ServiceResult<Package>> GetLastApprovedPackageByPageIdAsync(int pageId, int exceptPackageId);
+        Task<ServiceResult<Package>> GetLastApprovedPackageByMenuIdAsync(int menuId, int exceptPackageId);
+        Task<ServiceResult<Package>> GetLastApprovedPackageByFileIdAsync(int fileId, int exceptPackageId);
+        Task<ServiceResult<Package>> GetLastApprovedPackageBySettingIdAsync(int settingId, int exceptPackageId);
+        Task<ServiceResult<Package>> GetLastApprovedPackageByPcomIdAsync(int pcomId, int exceptPackageId);
 
         ServiceResult<List<Menu>> GetMenuList();
         ServiceResult<Page> GetPageByID(int id);

@@ -77,7 +77,7 @@ namespace Dashboard.Backend.BLL.Mapping.AutoMapper
                 .ForMember(d => d.Description, o => o.MapFrom(s => s.PAG_Metadescription))
                 .ForMember(d => d.MetaTag, o => o.MapFrom(s => s.PAG_Metatag))
                 .ForMember(d => d.MetaTitle, o => o.MapFrom(s => s.PAG_Metatitle))
-                .ForMember(d => d.ExtraMetaTag, o => o.Ignore())
+                .ForMember(d => d.ExtraMetaTag, o => o.MapFrom(s => s.PAG_ExtraMetaTag))
                 .ForMember(d => d.CssClass, o => o.MapFrom(s => s.PAG_CssClass))
                 .ForMember(d => d.RedirectUrl, o => o.MapFrom(s => s.PAG_RedirectUrl))
                 .ForMember(d => d.RedirectStatusCode, o => o.MapFrom(s => s.PAG_RedirectStatusCode))

@@ -48,7 +48,7 @@ namespace Dashboard.Backend.DAL.Data.Services
             if (!optionsBuilder.IsConfigured)
             {
                 // SQLite takes no part in a TransactionScope (SQL Server would): the writes inside one run as they come.
-                optionsBuilder.UseSqlite(ConnectionString).AddInterceptors(new SqlServerToSqliteInterceptor())
+                optionsBuilder.UseSqlite(ConnectionString).AddInterceptors(new SqlServerToSqliteInterceptor(), new CaseInsensitiveInstrInterceptor())
                     .ConfigureWarnings(w => w.Ignore(Microsoft.EntityFrameworkCore.Diagnostics.RelationalEventId.AmbientTransactionWarning));
             }
         }

@@ -6,7 +6,7 @@ namespace Dashboard.Backend.DAL.Data.Services
     /// <summary>
     /// What a first start needs: one operation claim per "Permissions:NNN" policy in the
     /// controllers, the roles the code names, one admin user holding all of them, the component
-    /// types and the item component of multiple-file groups.
+    /// types, and the item component and main folder of multiple-file groups.
     /// </summary>
     public static class DashboardSeed
     {
@@ -35,6 +35,8 @@ namespace Dashboard.Backend.DAL.Data.Services
             context.ComponentTypes.AddRange(ComponentTypes.Select((t, i) => new ComponentType { CMT_ID = i + 1, CMT_Name = t.Name, CMT_Slug = t.Slug }));
             // The one item component that every multiple-file group's files are placed as.
             context.Components.Add(new Component { COM_Name = "Çoklu Dosya Öğesi", COM_Slug = "multiple_file_item", COM_TypeID = 13, COM_Status = 1, COM_CreateDate = DateTime.Now });
+            // Folder 1 is the main folder of the multiple-file groups' page folders.
+            context.FileTypes.Add(new FileType { FLT_ID = 1, FLT_Name = "Sayfa Dosyaları" });
             context.OperationClaims.AddRange(PermissionIds.Select(id => new OperationClaim { OC_ID = id, OC_Name = "Permissions:" + id }));
             var roles = new[] { new Role { ROL_Name = "SystemAdmin" }, new Role { ROL_Name = "Admin" } };
             foreach (var role in roles)

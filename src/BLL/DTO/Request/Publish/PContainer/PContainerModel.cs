@@ -39,7 +39,7 @@ namespace Dashboard.Backend.BLL.DTO.Request.Publish.PContainer
 
         public static SqlScript DeleteQueryCON_CONTAINER(int id)
         {
-            return SqlScript.From($"DELETE FROM [dbo].[PCOM_PAGE_COMPONENT] WHERE [PCOM_ContainerID] = {id}; DELETE FROM [dbo].[CON_CONTAINER] WHERE [CON_ID] = {id};");
+            return SqlScript.From($"DELETE FROM [dbo].[CON_CONTAINER] WHERE [CON_ID] = {id};");
         }
     }
 }
