@@ -882,6 +882,13 @@ namespace Dashboard.Backend.Controllers
                     return response;
                 }
 
+                var currentUser = _userService.GetById(userIdResponse.data);
+                if (currentUser == null || !currentUser.Data.USR_UsePublish)
+                {
+                    response.message = "Yetkinizin olmadığı sayfaya erişmeye çalışıyorsunuz";
+                    return response;
+                }
+
                 var pageIds = _pageService.GetPageListWithPredicateWithSelect<int>(
                     p => p.PAG_Status != -1 && p.PAG_PublishStatus != 1,
                     p => p.PAG_ID).ToArray();
@@ -953,6 +960,13 @@ namespace Dashboard.Backend.Controllers
                 if (!userIdResponse.success)
                 {
                     response.message = "Kullanıcı bulunamadı";
+                    return response;
+                }
+
+                var user = _userService.GetById(userIdResponse.data);
+                if (!string.IsNullOrEmpty(user?.Data?.USR_Pages) && user.Data.USR_Type != 2 && !user.Data.USR_UsePublish)
+                {
+                    response.message = "Yetkinizin olmadığı sayfaya erişmeye çalışıyorsunuz";
                     return response;
                 }
 

@@ -229,6 +229,7 @@ namespace Dashboard.Backend.Controllers
         /// Bir komponentin hangi sayfalarda kullanıldığını döndürür
         /// </summary>
         /// <param name="componentId">Komponent ID</param>
+        [Authorize("Permissions:253")]
         [HttpGet("usagepages")]
         public GenericResponse<List<ComponentUsagePageDto>> GetUsagePages(int componentId)
         {

@@ -267,6 +267,7 @@ namespace Dashboard.Backend.Controllers
             }
         }
 
+        [Authorize("Permissions:601")]
         [HttpPost("rename")]
         public async Task<GenericResponse<object>> Rename(BLL.DTO.Request.File.FileRenameInput input)
         {

@@ -25,7 +25,7 @@ namespace Dashboard.Backend.Controllers
     {
         [Authorize(Policy = "Permissions:300")]
         [HttpGet("data")]
-        public GenericResponse<FormResponseDto<FormData>> Data(SearchOptions so)
+        public GenericResponse<FormResponseDto<FormData>> Data([FromQuery] SearchOptions so)
         {
             GenericResponse<FormResponseDto<FormData>> response = new GenericResponse<FormResponseDto<FormData>>();
             try

@@ -547,6 +547,13 @@ namespace Dashboard.Backend.Controllers
 
                     DateTime yesterday = DateTime.Now.AddDays(-1);
 
+                    // Tek tarih verildiyse diğer uç, List'teki gibi açık bırakılır.
+                    if (!string.IsNullOrEmpty(startDate) || !string.IsNullOrEmpty(endDate))
+                    {
+                        if (!DateTime.TryParse(startDate, out DateTime parsedStart)) { startDate = new DateTime(2023, 1, 1, 23, 59, 59).ToString(); };
+                        if (!DateTime.TryParse(endDate, out DateTime parsedEnd)) { endDate = new DateTime(2053, 12, 31, 23, 59, 59).ToString(); };
+                    }
+
                     if (!string.IsNullOrEmpty(startDate) && !string.IsNullOrEmpty(endDate))
                     {
                         try { todayDate = DateTime.Parse(endDate); } catch { }

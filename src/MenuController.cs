@@ -195,7 +195,7 @@ public class MenuController : ControllerBase
             var ipAddress = _httpContextAccessor.HttpContext.Connection.RemoteIpAddress?.ToString();
             // The audit entry records both the old and new state so the edit can be compared
             // later.
-            _logService.AddLog(currentUser.data.ToString(), $"{nameof(DBKeys.MNU)}_{nameof(Menu).ToUpper()}", nameof(LogAction.EDIT), databaseMenuResult.Data.MNU_ID, true, LogType.Delete, ipAddress, oldMenu, menuDto);
+            _logService.AddLog(currentUser.data.ToString(), $"{nameof(DBKeys.MNU)}_{nameof(Menu).ToUpper()}", nameof(LogAction.EDIT), databaseMenuResult.Data.MNU_ID, true, LogType.Update, ipAddress, oldMenu, menuDto);
             response.success = true;
             response.data = menuDto;
             await InvalidateAllWebCache();
@@ -240,7 +240,7 @@ public class MenuController : ControllerBase
             var menuDto = _mapper.Map<Menu, MenuDto>(result.Data);
             var ipAddress = _httpContextAccessor.HttpContext.Connection.RemoteIpAddress?.ToString();
             // Logged under the new menu's ID, not the source's.
-            _logService.AddLog(currentUser.data.ToString(), $"{nameof(DBKeys.MNU)}_{nameof(Menu).ToUpper()}", nameof(LogAction.COPY), result.Data.MNU_ID, true, LogType.Delete, ipAddress, null, menuDto);
+            _logService.AddLog(currentUser.data.ToString(), $"{nameof(DBKeys.MNU)}_{nameof(Menu).ToUpper()}", nameof(LogAction.COPY), result.Data.MNU_ID, true, LogType.Insert, ipAddress, null, menuDto);
             response.success = true;
             response.data = menuDto;
             await InvalidateAllWebCache();
@@ -285,7 +285,7 @@ public class MenuController : ControllerBase
             // and audit entry contain.
             var menuDto = _mapper.Map<Menu, MenuDto>(dto);
             var ipAddress = _httpContextAccessor.HttpContext.Connection.RemoteIpAddress?.ToString();
-            _logService.AddLog(currentUser.data.ToString(), $"{nameof(DBKeys.MNU)}_{nameof(Menu).ToUpper()}", nameof(LogAction.ADD), dto.MNU_ID, true, LogType.Delete, ipAddress, null, menuDto);
+            _logService.AddLog(currentUser.data.ToString(), $"{nameof(DBKeys.MNU)}_{nameof(Menu).ToUpper()}", nameof(LogAction.ADD), dto.MNU_ID, true, LogType.Insert, ipAddress, null, menuDto);
             response.success = true;
             response.data = menuDto;
             await InvalidateAllWebCache();

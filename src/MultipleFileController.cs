@@ -974,7 +974,7 @@ namespace Dashboard.Backend.Controllers
         }
 
         /// <summary>Prod sunucusunda çağrılır: stagingden gelen kayıtları production ile merge eder (eklenenleri ekler, eksik olanları siler, değişenleri günceller).</summary>
-        [Authorize]
+        [Authorize("Permissions:502")]
         [HttpPost("receivePublishAll")]
         public async Task<GenericResponse<PublishAllResult>> ReceivePublishAll([FromBody] PublishAllRequest req)
         {
@@ -983,6 +983,20 @@ namespace Dashboard.Backend.Controllers
 
             try
             {
+                // Grup bu sunucuda varsa 'Çoklu Dosya' tipinde olmalı; başka bir bileşenin alt kayıtları silinmesin.
+                var parentPcom = _pageComponentService.GetById(req.ParentPcomId).Data;
+                if (parentPcom != null)
+                {
+                    var component = _componentService.GetById(parentPcom.PCOM_ComponentID).Data;
+                    var componentType = component != null ? _componentTypeService.GetComponentType(component.COM_TypeID) : null;
+                    if (componentType?.CMT_Slug != MultipleFileTypeSlug)
+                    {
+                        response.success = false;
+                        response.message = "Bileşen 'Çoklu Dosya' tipinde değil";
+                        return response;
+                    }
+                }
+
                 foreach (var item in req.Items)
                 {
                     item.Name = SqlScript.Unescape(item.Name);

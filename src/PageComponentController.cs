@@ -554,7 +554,7 @@ namespace Dashboard.Backend.Controllers
             return component;
         }
 
-        [Microsoft.AspNetCore.Authorization.Authorize]
+        [Authorize("Permissions:502")]
         [HttpGet("ConvertComponentToReferance")]
         public async Task<object> ConvertComponentToReferance(int orginalCompID,
         string referansCompSlug, int referansPcomId)
@@ -575,6 +575,10 @@ namespace Dashboard.Backend.Controllers
                 referansPcom.PCOM_PageID = item.PCOM_PageID;
 
                 var response = await Create(item.PCOM_ContainerID.Value, item.PCOM_PageID, referansCompSlug, 1);
+                if (!response.success)
+                {
+                    return new { ok = false, message = response.message };
+                }
 
             }
 

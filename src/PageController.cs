@@ -947,6 +947,15 @@ namespace Dashboard.Backend.Controllers
 
             try
             {
+                // Kullanıcının sayfa erişimi yok ise hata mesajı dönüyoruz
+                var permittedPages = HttpContext.User.Claims.Where(t => t.Type == "Pages").Select(s => s.Value).ToList();
+                if (permittedPages.Count > 0 && _PageService.UserLevelAllowedPageDetail(pageID, permittedPages) == null)
+                {
+                    response.success = false;
+                    response.message = "Sadece yetkiniz olan sayfalarda silme yapabilirsiniz.";
+                    return response;
+                }
+
                 var cont = _PageService.GetById(pageID);
                 if (!cont.Success)
                 {

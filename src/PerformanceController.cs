@@ -28,7 +28,6 @@ namespace Dashboard.Backend.Controllers
 
         public IConfiguration Configuration { get; }
 
-        [AllowAnonymous]
         [HttpGet]
         [Route("clearcache")]
         public async Task<IActionResult> clearcache([FromQuery] string env,[FromQuery] bool prod)
@@ -66,7 +65,8 @@ namespace Dashboard.Backend.Controllers
                     catch (Exception ex)
                     {
                         result.Append($"[{item}:{ex.Message}]");
-                        response.Message = $"{item} Cache Clear Error: {ex.Message}";
+                        response = new CacheResponseModel { Message = $"{item} Cache Clear Error: {ex.Message}" };
+                        responseList.Add(response);
                     }
                 }
                 if (!string.IsNullOrEmpty(fecacheURL))
@@ -86,8 +86,7 @@ namespace Dashboard.Backend.Controllers
                                 fecacheResponse = await BasicAuthHelper.SendWithBasicAuthAsync(Configuration, client, $"{item}/clear-cache?type=all&secret={feCacheClearKey}");
                                 fecacheResult = await fecacheResponse.Content.ReadAsStringAsync();
                             }
-                            response.Status = fecacheResponse.StatusCode == HttpStatusCode.OK;
-                            responseList.Add(response);
+                            responseList.Add(new CacheResponseModel { Status = fecacheResponse.StatusCode == HttpStatusCode.OK });
                         }
                         catch (Exception ex)
                         {

@@ -476,7 +476,7 @@ namespace Dashboard.Backend.Controllers
                     password = Servers.NextCmsPassword,
                     altkey = ""
                 }), Encoding.UTF8, "application/json");
-                using (var client = _clientFactory.CreateClient("HttpClientWithSSLUntrusted"))
+                using (var client = _clientFactory.CreateClient())
                 {
                     var responseMessage = await client.PostAsync($"{site}/auth/sync-login", stringContent);
                     var jsonString = await responseMessage.Content.ReadAsStringAsync();

@@ -66,7 +66,7 @@ namespace Dashboard.Backend.Controllers
                         password = Servers.NextCmsPassword,
                         token = ""
                     }), System.Text.Encoding.UTF8, "application/json");
-                    using (var client = _clientFactory.CreateClient("HttpClientWithSSLUntrusted"))
+                    using (var client = _clientFactory.CreateClient())
                     {
                         var response1 = client.PostAsync(site + "/auth/sync-login", requestContent);
                         string secondRequestResponseContent = response1.Result.Content.ReadAsStringAsync().Result;

@@ -472,9 +472,9 @@ public partial class PublishController : ControllerBase
             // page id olacağı için yeni sayfa oluşturmaya gerek yok.
             var scriptPage = SqlScript.From($"UPDATE [dbo].[PCOM_PAGE_COMPONENT] SET [PCOM_Status] = 0 WHERE [PCOM_PageID] = {data.Data.PAG_ID};");
 
-            await _publishService.CommandAsync(scriptPage);
-            result.status = true;
-            result.error = "";
+            var op = await _publishService.CommandAsync(scriptPage);
+            result.status = op.Success;
+            result.error = op.Success ? "" : "Sayfanın bileşenleri pasife alınamadı: " + op.Message;
 
         }
         catch (Exception ex)

@@ -388,8 +388,16 @@ namespace Dashboard.Backend.Controllers
                 DeleteContainer(containerModel.Id, deletes);
                 if (!deletes.IsEmpty)
                 {
-                    await _publishService.CommandAsync(deletes);
+                    var deleted = await _publishService.CommandAsync(deletes);
+                    if (!deleted.Success)
+                    {
+                        result.error = "Container silinemedi: " + deleted.Message;
+                        return result;
+                    }
                 }
+
+                // Pasif (status 0 veya altı) container için silme yayından kaldırmadır.
+                result.status = true;
 
                 if (containerModel.Status > 0)
                 {

@@ -155,8 +155,12 @@ namespace Dashboard.Backend.Tests
                 }
                 throw new TimeoutException(path);
             }
+            var keyOwner = await _factory.UserClient(new[] { 1001 }, first.ToString());
+            var withoutPublishRight = _factory.Client((await McpLogin(_factory.Client(), (await CreateKey(keyOwner, 1, 2, 3, 4, 5))["key"]!.GetValue<string>()))["data"]!["token"]!.GetValue<string>());
+            Assert.Equal("Yetkinizin olmadığı sayfaya erişmeye çalışıyorsunuz", (await Post(withoutPublishRight, "/ai/package/submit-all", new { }))["message"]!.GetValue<string>());
             Assert.Equal("done", (await Finished(await Post(agent, "/ai/package/submit-all", new { })))["status"]!.GetValue<string>());
             Assert.Contains((await Get(agent, "/ai/package/list?status=pending"))["data"]!["packages"]!.AsArray(), p => p!["pageId"]!.GetValue<int>() == second);
+            Assert.Equal("Yetkinizin olmadığı sayfaya erişmeye çalışıyorsunuz", (await Post(withoutPublishRight, "/ai/package/approve-all", new { }))["message"]!.GetValue<string>());
             var all = await Finished(await Post(agent, "/ai/package/approve-all", new { }));
             Assert.Equal("live", all["data"]!["newStatuses"]![second.ToString()]!.GetValue<string>());
             Assert.Equal("AI İkinci", (await Get(prodAdmin, "/page/getbyid?id=" + second))["title"]!.GetValue<string>());

@@ -79,6 +79,16 @@ namespace Dashboard.Backend.Tests
             return (await Json(await Login(email, password)))["data"]!["token"]!.GetValue<string>();
         }
 
+        /// <summary>A client signed in as a new user (no publish right) whose one role holds the permissions, limited to the pages when given.</summary>
+        public async Task<HttpClient> UserClient(int[] permissions, string? pages = null)
+        {
+            var admin = Client(await Token());
+            var roleId = (await Post(admin, "/role/add", new { name = "rol" + Guid.NewGuid().ToString("N")[..8], permissionIds = permissions }))["data"]!.GetValue<int>();
+            var email = "kisi" + Guid.NewGuid().ToString("N")[..8] + "@dashboard.local";
+            await Post(admin, "/user/Add", new { email, password = "Pass123!", pages, roleIds = new[] { roleId }, recaptcha = await CaptchaToken() });
+            return Client(await Token(email, "Pass123!"));
+        }
+
         public static async Task<JsonNode> Json(HttpResponseMessage response)
         {
             return JsonNode.Parse(await response.Content.ReadAsStringAsync())!;

@@ -91,7 +91,8 @@ namespace Dashboard.Backend.Tests
 
             var (page, container) = await Page(admin);
             await Place(admin, page, container, id);
-            var usage = (await Get(_factory.Client(), "/component/usagepages?componentId=" + id))["data"]!.AsArray().Single()!;
+            Assert.Equal(System.Net.HttpStatusCode.Unauthorized, (await _factory.Client().GetAsync("/component/usagepages?componentId=" + id)).StatusCode);
+            var usage = (await Get(admin, "/component/usagepages?componentId=" + id))["data"]!.AsArray().Single()!;
             Assert.Equal(page, usage["pageId"]!.GetValue<int>());
 
             Assert.Equal("Bileşen sayfalarda kullanıldığı için silinemez", (await Get(admin, "/component/delete?componentID=" + id))["message"]!.GetValue<string>());
@@ -152,6 +153,9 @@ namespace Dashboard.Backend.Tests
             var pages = JsonNode.Parse(await admin.GetStringAsync($"/pagecomponent/ConvertComponentToReferance?orginalCompID={banner}&referansCompSlug={referenceSlug}&referansPcomId={referencePcom}"))!.AsArray();
             Assert.Equal(new[] { page, page }, pages.Select(p => p!.GetValue<int>()));
             Assert.Equal(2, (await Tree(admin, page)).Count(p => p!["componentID"]!.GetValue<int>() == reference));
+            var convert = $"/pagecomponent/ConvertComponentToReferance?orginalCompID={reference}&referansCompSlug={Unique("yok")}&referansPcomId={referencePcom}";
+            Assert.False(JsonNode.Parse(await admin.GetStringAsync(convert))!["ok"]!.GetValue<bool>());
+            Assert.Equal(System.Net.HttpStatusCode.Forbidden, (await (await _factory.UserClient(new[] { 500 })).GetAsync(convert)).StatusCode);
         }
 
         [Fact]

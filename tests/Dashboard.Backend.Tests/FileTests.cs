@@ -1,4 +1,5 @@
 using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Dashboard.Backend.DAL.Entity;
 using static Dashboard.Backend.Tests.BackendFactory;
@@ -94,6 +95,7 @@ namespace Dashboard.Backend.Tests
             Assert.Equal(new[] { ids[2], ids[1], ids[0] }, (await Get(admin, "/file/list?id=" + folder))["data"]!["files"]!.AsArray().Select(f => f!["fL_ID"]!.GetValue<int>()));
             Assert.Equal("Geçersiz sıra", (await Post(admin, "/file/reorder", new { id = ids[2], direction = "up" }))["message"]!.GetValue<string>());
 
+            Assert.Equal(System.Net.HttpStatusCode.Forbidden, (await (await _factory.UserClient(new[] { 600 })).PostAsJsonAsync("/file/rename", new { id = ids[0], name = "x" })).StatusCode);
             await Post(admin, "/file/rename", new { id = ids[0], name = folderName + " Raporu" });
             Assert.Equal(ids[0], (await Get(admin, "/file/search?key=" + folderName.ToUpper() + " rap"))["data"]![0]!["fL_ID"]!.GetValue<int>());
             Assert.True((await Post(admin, "/file/delete", new { id = ids[0] }))["success"]!.GetValue<bool>());
@@ -172,6 +174,10 @@ namespace Dashboard.Backend.Tests
 
             var prodItems = await Items(prod.Client(await prod.Token()), group);
             Assert.Equal("D'Arcy Raporu", prodItems.Single()["name"]!.GetValue<string>());
+
+            var receive = new { parentPcomId = (await PublishTests.Place(admin, await PublishTests.NewPage(admin, "Bilgi"), "Merhaba"))["id"]!.GetValue<int>(), items = Array.Empty<object>() };
+            Assert.Equal("Bileşen 'Çoklu Dosya' tipinde değil", (await Post(admin, "/multiplefile/receivePublishAll", receive))["message"]!.GetValue<string>());
+            Assert.Equal(System.Net.HttpStatusCode.Forbidden, (await (await _factory.UserClient(new[] { 500 })).PostAsJsonAsync("/multiplefile/receivePublishAll", receive)).StatusCode);
         }
     }
 }

@@ -83,6 +83,7 @@ namespace Dashboard.Backend.Tests
             await CreateForm(admin, 1, "2025-05-05T10:00:00", ("Mesaj", "Merhaba; iyi günler"), ("Not", "=1+1"));
             var csv = await admin.GetStringAsync("/form/export?typeid=1&isPreprod=true&startDate=2025-05-05&endDate=2025-05-05");
             Assert.Contains("\"Merhaba; iyi günler\";'=1+1;", csv);
+            Assert.Contains("Merhaba; iyi günler", await admin.GetStringAsync("/form/export?typeid=1&isPreprod=true&startDate=2025-05-01"));
 
             using var prod = new ProdInstance(_factory);
             await prod.BecomeNextServer();
@@ -105,8 +106,7 @@ namespace Dashboard.Backend.Tests
             await site.PostAsJsonAsync(_factory.StandInUrl + "/api/form", new { typeId = 2, fields = new Dictionary<string, string> { ["Ad"] = "Zeynep", ["Mesaj"] = "başvuru-42" } });
             await site.PostAsJsonAsync(_factory.StandInUrl + "/api/form", new { typeId = 2, fields = new Dictionary<string, string> { ["Ad"] = "Mert", ["Mesaj"] = "soru" } });
 
-            var request = new HttpRequestMessage(HttpMethod.Get, "/form/data") { Content = JsonContent.Create(new { typeId = 2, searchValue = "{\"Text\":\"başvuru-42\"}" }) };
-            var found = (await Json(await admin.SendAsync(request)))["data"]!;
+            var found = (await Get(admin, "/form/data?typeId=2&searchValue=" + Uri.EscapeDataString("{\"Text\":\"başvuru-42\"}")))["data"]!;
             Assert.Equal(new[] { "Zeynep", "başvuru-42" }, found["datas"]!.AsArray().Select(d => d!["fdT_Value"]!.GetValue<string>()));
             Assert.EndsWith("search=ba%C5%9Fvuru-42", found["message"]!.GetValue<string>());
         }
@@ -130,6 +130,8 @@ namespace Dashboard.Backend.Tests
             var copy = (await Get(admin, "/menu/copy?menuId=" + child))["data"]!["id"]!.GetValue<int>();
             Assert.Equal(new[] { "Biz Kimiz", "Biz Kimiz - Kopya" }, (await Get(admin, "/menu/getall?parentId=" + top))["data"]!.AsArray().Select(m => m!["title"]!.GetValue<string>()).OrderBy(t => t));
             Assert.Equal("Ekip", (await Get(admin, "/menu/getall?parentId=" + copy))["data"]![0]!["title"]!.GetValue<string>());
+            var audit = (await Get(admin, "/log/getall"))["data"]!.AsArray().Where(l => l!["tableName"]!.GetValue<string>() == "MNU_MENU" && new int?[] { child, copy }.Contains(l["recordId"]?.GetValue<int>()));
+            Assert.Equal(new[] { ("COPY", 1), ("EDIT", 2), ("ADD", 1) }, audit.Select(l => (l!["action"]!.GetValue<string>(), l["type"]!.GetValue<int>())));
 
             Assert.True((await Get(admin, "/menu/delete?menuId=" + top))["success"]!.GetValue<bool>());
             Assert.Empty((await Get(admin, "/menu/getall?parentId=" + copy))["data"]!.AsArray());

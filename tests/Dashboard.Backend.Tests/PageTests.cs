@@ -2,6 +2,8 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Dashboard.Backend.DAL.Entity;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using static Dashboard.Backend.Tests.BackendFactory;
 
 namespace Dashboard.Backend.Tests
@@ -218,7 +220,8 @@ namespace Dashboard.Backend.Tests
             var page = await AddPageId(admin, slug, await PageType(admin));
 
             Assert.True((await Get(admin, "/page/clear-cache?pageId=" + page))["success"]!.GetValue<bool>());
-            Assert.Equal(HttpStatusCode.OK, (await _factory.Client().GetAsync("/performance/clearcache")).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _factory.Client().GetAsync("/performance/clearcache")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync("/performance/clearcache")).StatusCode);
 
             using var client = new HttpClient();
             var calls = await client.GetFromJsonAsync<string[]>(_factory.StandInUrl + "/site/calls");
@@ -226,6 +229,12 @@ namespace Dashboard.Backend.Tests
             Assert.Contains($"POST /api/clear-cache?type=/{slug}&secret=local-fe-secret", calls);
             Assert.Contains("GET /cache/clear?token=local-cache-token", calls);
             Assert.Contains("POST /clear-cache?type=all&secret=local-fe-secret", calls);
+
+            var configuration = _factory.Services.GetRequiredService<IConfiguration>();
+            var cacheServer = configuration["BaseConfig:CacheClearUrl"];
+            configuration["BaseConfig:CacheClearUrl"] = _factory.StandInUrl + "/yok";
+            Assert.Equal(HttpStatusCode.BadRequest, (await admin.GetAsync("/performance/clearcache")).StatusCode);
+            configuration["BaseConfig:CacheClearUrl"] = cacheServer;
         }
 
         [Fact]
@@ -259,7 +268,7 @@ namespace Dashboard.Backend.Tests
             var admin = await Admin();
             var typeId = await PageType(admin);
             var allowed = await AddPageId(admin, Unique("izinli"), typeId);
-            var roleId = (await Post(admin, "/role/add", new { name = Unique("editor"), permissionIds = new[] { 500, 501 } }))["data"]!.GetValue<int>();
+            var roleId = (await Post(admin, "/role/add", new { name = Unique("editor"), permissionIds = new[] { 500, 501, 503 } }))["data"]!.GetValue<int>();
             var email = Unique("editor") + "@dashboard.local";
             await Post(admin, "/user/Add", new { email, password = "Pass123!", pages = allowed.ToString(), roleIds = new[] { roleId }, recaptcha = await _factory.CaptchaToken() });
             var editor = _factory.Client(await _factory.Token(email, "Pass123!"));
@@ -267,6 +276,9 @@ namespace Dashboard.Backend.Tests
             Assert.Equal("Sadece yetkiniz olan sayfalarda yeni sayfa ekleyebilirsiniz", (await AddPage(editor, Unique("kok"), typeId))["message"]!.GetValue<string>());
             Assert.True((await AddPage(editor, "alt", typeId, allowed))["success"]!.GetValue<bool>());
             Assert.Equal(allowed, (await Get(editor, "/page/list?parentId=0"))["data"]!.AsArray().Single()!["id"]!.GetValue<int>());
+            var outside = await AddPageId(admin, Unique("disarida"), typeId);
+            Assert.Equal("Sadece yetkiniz olan sayfalarda silme yapabilirsiniz.", (await Get(editor, "/page/delete?pageID=" + outside))["message"]!.GetValue<string>());
+            Assert.Equal(1, (await Get(admin, "/page/getbyid?id=" + outside))["status"]!.GetValue<int>());
 
             Assert.Equal(HttpStatusCode.Forbidden, (await editor.GetAsync("/PageType/list")).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await editor.GetAsync("/PageType/available")).StatusCode);

@@ -192,6 +192,8 @@ namespace Dashboard.Backend.Tests
             var container = (await Post(admin, "/container/addcontainer", new { pageId = parent, name = "Yan Alan" }))["data"]!["id"]!.GetValue<int>();
             Assert.True((await Get(admin, "/publish/synccontainer?id=" + container))["status"]!.GetValue<bool>());
             Assert.Equal("Yan Alan", (await Get(prodAdmin, $"/container/containerlist?pageID={parent}&showpassives=true"))["data"]![0]!["name"]!.GetValue<string>());
+            await Post(admin, "/container/editcontainer", new { id = container, pageId = parent, name = "Yan Alan", status = 0 });
+            Assert.True((await Get(admin, "/publish/synccontainer?id=" + container))["status"]!.GetValue<bool>());
 
             await Get(admin, $"/page/updateorder?pageId={first}&order=3");
             await Post(admin, "/publish/approve", new { id = await AddPackage(admin, 7, parent), type = 1 });
