@@ -524,7 +524,9 @@ namespace Dashboard.Backend.Controllers
                     }
                     else
                     {
-                        if (!string.IsNullOrEmpty(pcom.PCOM_Value) && Backend.BLL.Helpers.TextNormalizer.ContainsFlatten(pcom.PCOM_Value, q, comparison))
+                        // With wholeWord a match inside a longer word changes nothing, so it is not listed.
+                        if (!string.IsNullOrEmpty(pcom.PCOM_Value) && Backend.BLL.Helpers.TextNormalizer.ContainsFlatten(pcom.PCOM_Value, q, comparison)
+                            && Backend.BLL.Helpers.TextNormalizer.ReplaceAllFlatten(pcom.PCOM_Value, q, req.replaceWith, comparison, req.wholeWord) != pcom.PCOM_Value)
                         {
                             var newVal = Backend.BLL.Helpers.TextNormalizer.ReplaceAllFlatten(pcom.PCOM_Value, q, req.replaceWith, comparison, req.wholeWord);
                             matchDetails.Add(new

@@ -25,8 +25,8 @@ public class AiJobStore
     {
         if (_jobs.TryGetValue(jobId, out var job))
         {
-            job.Status = "done";
             job.Data = data;
+            job.Status = "done";
             job.CompletedAt = DateTime.UtcNow;
         }
     }
@@ -35,8 +35,8 @@ public class AiJobStore
     {
         if (_jobs.TryGetValue(jobId, out var job))
         {
-            job.Status = "error";
             job.Error = error;
+            job.Status = "error";
             job.CompletedAt = DateTime.UtcNow;
         }
     }

@@ -67,6 +67,7 @@ namespace Dashboard.Backend.Controllers
                 var res = _containerManager.GetPageContainerList(pageID, showpassives);
                 r.data = res.data;
                 r.success = res.success;
+                r.message = res.message;
                 return r;
             }
             catch (Exception ex)

@@ -611,7 +611,7 @@ namespace Dashboard.Backend.Controllers
                         // escapes the configured ContactFormFilesPath root.
                         if (SafePathHelper.TryCombine(_basePath, file, out validPath) && System.IO.File.Exists(validPath))
                         {
-                            zip.AddFile(validPath, "");
+                            zip.AddFile(validPath, Path.GetDirectoryName(Path.GetRelativePath(_basePath, validPath)));
                         }
                     }
                     zip.Save(stream);

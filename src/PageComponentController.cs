@@ -376,6 +376,7 @@ namespace Dashboard.Backend.Controllers
                 {
                     pageId = components[i].pageID;
                     var _comp = pageComponents.FirstOrDefault(x => x.PCOM_ID == components[i].id && x.PCOM_ContainerID == components[i].containerId);
+                    if (_comp == null) continue;
 
                     if (_comp.PCOM_ParentID is null)
                         _comp.PCOM_Order = i + 1;
@@ -532,7 +533,7 @@ namespace Dashboard.Backend.Controllers
                     {
                         Name = _subitem.COM_Name,
                         TypeSlug = _subitem.ComponentType?.CMT_Slug,
-                        Order = (int)_subitem.COM_Order,
+                        Order = _subitem.COM_Order ?? 1,
                         ComponentID = _subitem.COM_ID,
                         PageID = comres.Data.PCOM_PageID,
                         ParentID = comres.Data.PCOM_ID,
@@ -748,7 +749,7 @@ namespace Dashboard.Backend.Controllers
 
                 PageComponent _component = _pageComponentService.GetById(component.id).Data;
 
-                PageComponent _compBefore = _component;
+                PageComponent _compBefore = _pageComponentService.GetById(component.id).Data;
 
                 _component.PCOM_Name = component.componentName;
 
@@ -912,6 +913,8 @@ namespace Dashboard.Backend.Controllers
 
                 component.PCOM_Status = model.status;
                 _pageComponentService.Update(component);
+                _memoryCache.Remove($"containerlist_{component.PCOM_PageID}");
+                InvalidateWebCache(component.PCOM_PageID);
 
                 PageComponentModel _modelAfter = new PageComponentModel(component, true);
                 _logService.AddLog(userId, "PCOM_PAGE_COMPONENT", "SET-STATUS", model.id, true, LogType.WARNING, requestIpAddress, data: _modelBefore, dataAssosiated: _modelAfter, parentId: _modelAfter.pageID);

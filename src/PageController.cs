@@ -464,6 +464,7 @@ namespace Dashboard.Backend.Controllers
                 }
                 if (_container.CON_ID != 0)
                 {
+                    containers.Data ??= new List<Container>();
                     containers.Data.Add(_container);
                 }
 
@@ -622,7 +623,7 @@ namespace Dashboard.Backend.Controllers
 
                 vm.Page.PAG_Status = page.Status;
                 vm.Page.PAG_TypeID = page.TypeId;
-                if (page.ParentId != page.Id)
+                if (!IsUnderPage(page.ParentId, page.Id))
                 {
                     vm.Page.PAG_ParentID = page.ParentId;
                 }
@@ -753,6 +754,13 @@ namespace Dashboard.Backend.Controllers
                         return response;
                     }
 
+                    if (IsUnderPage(parentID, pageID.Value))
+                    {
+                        response.success = false;
+                        response.message = "Sayfa kendi alt sayfasının altına taşınamaz!";
+                        return response;
+                    }
+
                     page.PAG_ParentID = parentID.Value;
                 }
                 else
@@ -783,6 +791,18 @@ namespace Dashboard.Backend.Controllers
             }
 
             return response;
+        }
+
+        // Üst sayfa zinciri sayfanın kendisine ulaşıyorsa (kendisi ya da alt sayfalarından biri) true döner.
+        [NonAction]
+        private bool IsUnderPage(int? parentId, int pageId)
+        {
+            var seen = new HashSet<int>();
+            for (var id = parentId; id != null && seen.Add(id.Value); id = _PageService.GetById(id.Value).Data?.PAG_ParentID)
+            {
+                if (id == pageId) return true;
+            }
+            return false;
         }
 
         [HttpGet("copy")]//api/Page/copy
@@ -1050,7 +1070,12 @@ namespace Dashboard.Backend.Controllers
                 var Page = page.Data;
                 var newPageDto = _mapper.Map<PageDto>(Page);
                 newPageDto.Status = 1;
-                await Edit(newPageDto);
+                var edited = await Edit(newPageDto);
+                if (!edited.success)
+                {
+                    response.message = edited.message;
+                    return response;
+                }
 
                 response.success = true;
                 response.data = true;
@@ -1482,11 +1507,13 @@ namespace Dashboard.Backend.Controllers
                         var responseModel = JsonConvert.DeserializeObject<CacheResponseModel>(_resBody);
                         response = responseModel;
                         response.Success = _res.IsSuccessStatusCode;
+                        responseList.Add(response);
                     }
                     catch (Exception ex)
                     {
                         result.Append($"[{item}:{ex.Message}]");
-                        response.Message = $"{item} Cache Clear Error: {ex.Message}";
+                        response = new CacheResponseModel { Message = $"{item} Cache Clear Error: {ex.Message}" };
+                        responseList.Add(response);
                     }
                 }
 
@@ -1505,19 +1532,21 @@ namespace Dashboard.Backend.Controllers
                                 var _response = await client.PostAsync($"{item}/api/clear-cache?type={pageUrl}&secret={feCacheClearKey}", null);
                                 string _responseBody = await _response.Content.ReadAsStringAsync();
                                 var feResponse = JsonConvert.DeserializeObject<FeCacheClearResponse>(_responseBody);
-                                response.Success = _response.StatusCode == System.Net.HttpStatusCode.OK;
-                                responseList.Add(response);
+                                responseList.Add(new CacheResponseModel { Success = _response.StatusCode == System.Net.HttpStatusCode.OK });
                             }
                             catch (Exception e)
                             {
                                 result.Append($"[FE Cache Clear Error ({item}): {e.Message}]");
-                                response.Message = "FE Cache Clear Error (" + item + "): " + e.Message;
+                                response = new CacheResponseModel { Message = "FE Cache Clear Error (" + item + "): " + e.Message };
+                                responseList.Add(response);
                             }
                         }
                     };
                 }
             }
 
+            // Her sunucunun sonucu listede: biri başarısızsa sonuç da başarısızdır.
+            response.Success = responseList.All(t => t.Success);
             return response;
         }
 

@@ -186,7 +186,7 @@ namespace Dashboard.Backend.Controllers
             try
             {
                 var currentUser = await _autManager.GetUserIdFromTokenAsync(Request);
-                if (currentUser == null)
+                if (currentUser.success == false)
                 {
                     response.message = "Kullan�c� bulunamad�";
                     return response;
@@ -236,7 +236,7 @@ namespace Dashboard.Backend.Controllers
             var response = new GenericResponse<bool>();
             string ip = _httpcontextService.HttpContext.Connection.RemoteIpAddress.ToString();
             var currentUser = await _autManager.GetUserIdFromTokenAsync(Request);
-            if (currentUser == null)
+            if (currentUser.success == false)
             {
                 response.message = "Kullan�c� bulunamad�";
                 return response;
@@ -255,7 +255,7 @@ namespace Dashboard.Backend.Controllers
 
                 //Page Type Update
                 var dbpageType = _PageTypeService.GetById(pageType.Id);
-                var oldvalue = dbpageType;
+                var oldvalue = _PageTypeService.GetById(pageType.Id);
                 // Both lists come from a plain Split(','), so spaces around slugs stay in them,
                 // and an empty string yields one empty entry.
                 List<string> newList = dbpageType.PGT_Components?.Split(',').ToList();
@@ -344,8 +344,8 @@ namespace Dashboard.Backend.Controllers
                                 // These are pages of this template that hold a page component
                                 // whose component slug equals the dropped slug. If any page
                                 // component points to a component id not in the list, the lookup
-                                // throws and the pages for this slug are skipped.
-                                _pages = pages.Data.Where(t => pcom.Data.Where(x => x.PCOM_PageID == t.PAG_ID).ToList().Where(p => components.Data.FirstOrDefault(x => x.COM_ID == p.PCOM_ComponentID).COM_Slug == comp).Count() > 0 && t.PAG_TypeID == pageType.Id).ToList();
+                                // finds no slug for it and that component matches nothing.
+                                _pages = pages.Data.Where(t => pcom.Data.Where(x => x.PCOM_PageID == t.PAG_ID).ToList().Where(p => components.Data.FirstOrDefault(x => x.COM_ID == p.PCOM_ComponentID)?.COM_Slug == comp).Count() > 0 && t.PAG_TypeID == pageType.Id).ToList();
                             }
                             catch (Exception ex) { _pages = null; }
                             if (_pages != null)
@@ -360,7 +360,7 @@ namespace Dashboard.Backend.Controllers
                                         // removed, together with its children and grandchildren.
                                         // Grandchildren go first, then children, then the
                                         // component itself.
-                                        var _comp = pcom.Data.First(p => p.PCOM_PageID == _page.PAG_ID && components.Data.FirstOrDefault(x => x.COM_ID == p.PCOM_ComponentID).COM_Slug == comp);
+                                        var _comp = pcom.Data.First(p => p.PCOM_PageID == _page.PAG_ID && components.Data.FirstOrDefault(x => x.COM_ID == p.PCOM_ComponentID)?.COM_Slug == comp);
                                         var delfromnew = pcom.Data.Where(p => p.PCOM_ParentID == _comp.PCOM_ID);
 
                                         foreach (var subcomp in delfromnew)
@@ -392,8 +392,7 @@ namespace Dashboard.Backend.Controllers
                 await _PageTypeService.Update(dbpageType);
 
 
-                // The old value is the same tracked object that was changed above, so both logged
-                // values may show the new state.
+                // The old value was read separately before the changes, so the log keeps the stored state.
                 _logService.AddLog(currentUser.data.ToString(), "PGT_PAGE_TYPE", "EDIT", dbpageType.PGT_ID, true, LogType.PAGE_TYPE, ip, oldvalue, dbpageType);
 
                 response.success = true;

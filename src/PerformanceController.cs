@@ -91,13 +91,13 @@ namespace Dashboard.Backend.Controllers
                         catch (Exception ex)
                         {
                             result.Append($"[FE Cache Clear Error ({item}): {ex.Message}]");
-                            response.Message = $"FE Cache Clear Error: {ex.Message}";
+                            responseList.Add(new CacheResponseModel { Message = $"FE Cache Clear Error: {ex.Message}" });
                         }
                     }
                 }
             }
 
-            if (responseList.Any() && responseList[0].Status)
+            if (responseList.Any() && responseList.All(t => t.Status))
             {
                 return Ok(response);
             }

@@ -268,6 +268,10 @@ namespace Dashboard.Backend.Controllers
                     {
                         data.error = "Sıralama paketi geri çekilemez. Sıralamayı CMS'te düzeltip yeni bir sıralama paketi gönderin.";
                     }
+                    else if (pack.PACK_Type == 6)
+                    {
+                        data.error = "Container paketi geri çekilemez. Container'ı CMS'te düzeltip yeni bir container paketi gönderin.";
+                    }
 
                     if (data.status)
                     {
@@ -345,7 +349,7 @@ namespace Dashboard.Backend.Controllers
 
                     if (data.status)
                     {
-                        if (pack.PACK_Type == 1)
+                        if (pack.PACK_Type == 1 && pack.PACK_PageID.HasValue)
                         {
                             var pageResult = _pageService.GetById(pack.PACK_PageID.Value, false, false, false);
                             if (pageResult.Success)

@@ -292,7 +292,7 @@ namespace Dashboard.Backend.Controllers
 				DeleteMenu(menu.id, _delete);
 				if (!_delete.IsEmpty)
 				{
-					await _publishService.CommandAsync(_delete);
+					lastScript.Add(_delete);
 				}
 
 

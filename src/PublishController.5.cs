@@ -496,6 +496,7 @@ namespace Dashboard.Backend.Controllers
             {
                 // Sayfadaki pasif componentlerin kaydı yayına gönderiliyor
                 var passivePcomResult = await SyncPageForPassivePcom(id, 0, false);
+                publishResults.Add("PassivePcoms:" + id, passivePcomResult);
 
                 var pcoms = this._pageComponentService.GetPageParentPcoms(id).Data;
                 foreach (var pcom in pcoms)
@@ -550,6 +551,7 @@ namespace Dashboard.Backend.Controllers
                 {
                     urlPath = $"{url}/publish/syncallpage?id={id}&userCheck=false&note=";
                 }
+                urlPath += Uri.EscapeDataString(note ?? "");
 
                 var response =HttpGetClient(urlPath, token, "", "");
 

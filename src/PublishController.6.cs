@@ -71,6 +71,11 @@ public partial class PublishController : ControllerBase
                     }
                 }
             }
+            else
+            {
+                result.error = subPagesResult.Message;
+                return result;
+            }
 
             result.data = publishResults;
             result.status = !publishResults.Any(t => t.Value.status == false);
@@ -94,11 +99,11 @@ public partial class PublishController : ControllerBase
             var mailSetting = settings.Data.FirstOrDefault(t => t.SET_Name == "smtp_username");
             var passSetting = settings.Data.FirstOrDefault(t => t.SET_Name == "smtp_password");
 
-            MailMessage mMailMessage = new MailMessage(mailSetting.SET_Value, email);
+            using MailMessage mMailMessage = new MailMessage(mailSetting.SET_Value, email);
             mMailMessage.IsBodyHtml = true;
             mMailMessage.Body = body;
             mMailMessage.Subject = title;
-            SmtpClient mSmtpClient = new SmtpClient(smtpSetting.SET_Value);
+            using SmtpClient mSmtpClient = new SmtpClient(smtpSetting.SET_Value);
 
             try
             {
@@ -368,7 +373,7 @@ public partial class PublishController : ControllerBase
                 {
                     var settingResult = await _settingService.GetById(id);
 
-                    if (settingResult != null)
+                    if (settingResult?.Data != null)
                     {
                         body = body.Replace("{title}", WebUtility.HtmlEncode(settingResult.Data.SET_Name) + " ayar");
                         body = body.Replace("{link}", baseurl + "/setting_list");

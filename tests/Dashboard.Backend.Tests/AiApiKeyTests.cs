@@ -115,6 +115,7 @@ namespace Dashboard.Backend.Tests
 
             await Post(agent, "/ai/content/replace", new { pcomIds = new[] { pcom }, find = "İstanbul", replaceWith = "Ankara", wholeWord = true, dryRun = false });
             Assert.Equal("Ekibimiz\u00a0Ankara'da çalışır; İstanbulluyuz", (await Get(agent, "/ai/content/pcom/" + pcom))["data"]!["value"]!.GetValue<string>());
+            Assert.Equal(0, (await Post(agent, "/ai/content/replace", new { pcomIds = new[] { pcom }, find = "İstanbul", replaceWith = "Ankara", wholeWord = true }))["data"]!["totalChanged"]!.GetValue<int>());
 
             var rootPcom = (await PublishTests.Place(admin, parent, "Ankara ofisi"))["childComponents"]![0]!["id"]!.GetValue<int>();
             var replaced = await Post(agent, "/ai/content/replace", new { rootPageId = parent, find = "Ankara", replaceWith = "İzmir", dryRun = false });

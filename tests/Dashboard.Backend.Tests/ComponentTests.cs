@@ -50,6 +50,21 @@ namespace Dashboard.Backend.Tests
             }))["data"]!;
         }
 
+        /// <summary>How often the site stand-in was asked to clear the page's front-end cache, once the count holds still at no less than least (or after 5 s).</summary>
+        private async Task<int> PageCacheClears(string slug, int least)
+        {
+            using var site = new HttpClient();
+            int count = -1, last;
+            for (var i = 0; i < 25; i++)
+            {
+                await Task.Delay(200);
+                last = count;
+                count = (await site.GetFromJsonAsync<string[]>(_factory.StandInUrl + "/site/calls"))!.Count(c => c == $"POST /api/clear-cache?type=/{slug}&secret=local-fe-secret");
+                if (count >= least && count == last) break;
+            }
+            return count;
+        }
+
         private static async Task<JsonArray> Tree(HttpClient admin, int page, bool showpassives = true) =>
             (await Get(admin, $"/pagecomponent/list?pageID={page}&showpassives={showpassives}"))["data"]!.AsArray();
 
@@ -90,7 +105,9 @@ namespace Dashboard.Backend.Tests
             Assert.Contains("/uploads/a.png", (await Get(admin, "/component/getbyid?id=" + copy))["data"]!["properties"]!.GetValue<string>());
 
             var (page, container) = await Page(admin);
-            await Place(admin, page, container, id);
+            var title = (await Get(admin, "/component/getbyid?id=" + id))["data"]!["children"]![0]!["id"]!.GetValue<int>();
+            Assert.True((await Post(admin, "/component/edit", new { componentDto = new { id = title, name = "Başlık", slug = "title", typeId = 1, status = 1 } }))["success"]!.GetValue<bool>());
+            Assert.Equal(2, (await Place(admin, page, container, id))["childComponents"]!.AsArray().Count);
             Assert.Equal(System.Net.HttpStatusCode.Unauthorized, (await _factory.Client().GetAsync("/component/usagepages?componentId=" + id)).StatusCode);
             var usage = (await Get(admin, "/component/usagepages?componentId=" + id))["data"]!.AsArray().Single()!;
             Assert.Equal(page, usage["pageId"]!.GetValue<int>());
@@ -204,7 +221,10 @@ namespace Dashboard.Backend.Tests
             Assert.Single((await Get(admin, $"/version/list?entityType=1&entityId={page}"))["data"]!.AsArray());
 
             await Post(admin, "/pagecomponent/editname", new { id = firstId, pageID = page, componentName = "Ana Banner" });
+            var slug = (await Get(admin, "/page/detail?pageID=" + page))["data"]!["slug"]!.GetValue<string>();
+            var cleared = await PageCacheClears(slug, 0);
             await Post(admin, "/pagecomponent/setstatus", new { id = second["childComponents"]![0]!["id"]!.GetValue<int>(), status = 0 });
+            Assert.Equal(cleared + 1, await PageCacheClears(slug, cleared + 1));
             Assert.Single((await Tree(admin, page, showpassives: false))[1]!["childComponents"]!.AsArray());
             await Post(admin, "/pagecomponent/setstatus", new { id = firstId, status = 0 });
             Assert.Equal(("Ana Banner", "0"), ((await Tree(admin, page))[0]!["name"]!.GetValue<string>(), (await Tree(admin, page))[0]!["status"]!.GetValue<string>()));

@@ -148,6 +148,11 @@ namespace Dashboard.Backend.Tests
             Assert.Equal("Üst sayfası bulunamadı!", (await Get(admin, $"/page/move?pageID={page}&parentID=999999"))["message"]!.GetValue<string>());
             Assert.True((await Get(admin, $"/page/move?pageID={page}&parentID={other}"))["success"]!.GetValue<bool>());
             Assert.Equal(other, (await Get(admin, "/page/detail?pageID=" + page))["data"]!["parentId"]!.GetValue<int>());
+            Assert.Equal("Sayfa kendi alt sayfasının altına taşınamaz!", (await Get(admin, $"/page/move?pageID={other}&parentID={page}"))["message"]!.GetValue<string>());
+            var underItsChild = (await Get(admin, "/page/getbyid?id=" + other)).AsObject();
+            underItsChild["parentId"] = page;
+            Assert.True((await Post(admin, "/page/edit", underItsChild))["success"]!.GetValue<bool>());
+            Assert.Null((await Get(admin, "/page/detail?pageID=" + other))["data"]!["parentId"]);
 
             var copied = await Get(admin, $"/page/copy?pageID={page}&parentID={other}&newTitle=Kopya Sayfa");
             Assert.True(copied["success"]!.GetValue<bool>());
@@ -234,6 +239,9 @@ namespace Dashboard.Backend.Tests
             var cacheServer = configuration["BaseConfig:CacheClearUrl"];
             configuration["BaseConfig:CacheClearUrl"] = _factory.StandInUrl + "/yok";
             Assert.Equal(HttpStatusCode.BadRequest, (await admin.GetAsync("/performance/clearcache")).StatusCode);
+            configuration["BaseConfig:CacheClearUrl"] = cacheServer + "," + _factory.StandInUrl + "/yok";
+            Assert.Equal(HttpStatusCode.BadRequest, (await admin.GetAsync("/performance/clearcache")).StatusCode);
+            Assert.False((await Get(admin, "/page/clear-cache?pageId=" + page))["success"]!.GetValue<bool>());
             configuration["BaseConfig:CacheClearUrl"] = cacheServer;
         }
 
@@ -260,6 +268,14 @@ namespace Dashboard.Backend.Tests
             var unused = await PageType(admin);
             Assert.True((await Get(admin, "/PageType/delete?id=" + unused))["success"]!.GetValue<bool>());
             Assert.Equal("İçerik bulunamadı", (await Get(admin, "/PageType/delete?id=" + unused))["message"]!.GetValue<string>());
+
+            var email = Unique("yonetici") + "@dashboard.local";
+            var user = (await Post(admin, "/user/Add", new { email, password = "Pass123!", roleIds = new[] { 2 }, recaptcha = await _factory.CaptchaToken() }))["data"]!.GetValue<int>();
+            var removed = _factory.Client(await _factory.Token(email, "Pass123!"));
+            await Get(admin, "/user/delete?userId=" + user);
+            Assert.False((await Post(removed, "/PageType/edit", new { id = typeId, name = "Silinen", slug = "silinen", status = 1, components = component }))["success"]!.GetValue<bool>());
+            Assert.Equal("Yeni Ad", (await Get(admin, "/PageType/detail?id=" + typeId))["data"]!["name"]!.GetValue<string>());
+            Assert.False((await Get(removed, "/PageType/delete?id=" + await PageType(admin)))["success"]!.GetValue<bool>());
         }
 
         [Fact]
@@ -279,6 +295,9 @@ namespace Dashboard.Backend.Tests
             var outside = await AddPageId(admin, Unique("disarida"), typeId);
             Assert.Equal("Sadece yetkiniz olan sayfalarda silme yapabilirsiniz.", (await Get(editor, "/page/delete?pageID=" + outside))["message"]!.GetValue<string>());
             Assert.Equal(1, (await Get(admin, "/page/getbyid?id=" + outside))["status"]!.GetValue<int>());
+            await Get(admin, "/page/delete?pageID=" + outside);
+            var recovered = await Get(await _factory.UserClient(new[] { 500, 502 }, allowed.ToString()), "/page/recoverpage?pageID=" + outside);
+            Assert.Equal("Sadece yetkiniz olan sayfalarda güncelleme yapabilirsiniz.", recovered["message"]!.GetValue<string>());
 
             Assert.Equal(HttpStatusCode.Forbidden, (await editor.GetAsync("/PageType/list")).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await editor.GetAsync("/PageType/available")).StatusCode);

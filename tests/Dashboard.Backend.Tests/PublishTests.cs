@@ -158,6 +158,13 @@ namespace Dashboard.Backend.Tests
             Assert.False((await Get(admin, "/publish/syncmenu?id=" + subMenu))["status"]!.GetValue<bool>());
             Assert.True((await Get(admin, "/publish/syncmenu?id=" + menu))["status"]!.GetValue<bool>());
             Assert.Contains((await Get(prodAdmin, "/menu/getall"))["data"]!.AsArray(), m => m!["title"]!.GetValue<string>() == "Kurumsal");
+            var services = (await Json(await admin.PostAsync("/menu/create", new FormUrlEncodedContent(new Dictionary<string, string> { ["menuDto.title"] = "Hizmetler", ["menuDto.order"] = "2", ["menuDto.status"] = "1" }))))["data"]!["id"]!.GetValue<int>();
+            await admin.PostAsync("/menu/create", new FormUrlEncodedContent(new Dictionary<string, string> { ["menuDto.title"] = "Danışmanlık", ["menuDto.parentId"] = services.ToString(), ["menuDto.order"] = "1", ["menuDto.status"] = "1" }));
+            Assert.True((await Get(admin, "/publish/syncmenu?id=" + services))["status"]!.GetValue<bool>());
+            // "Ekip" moves under "Hizmetler" while prod still holds it under "Kurumsal": the sync fails and prod keeps "Hizmetler" whole.
+            await admin.PostAsync("/menu/update", new FormUrlEncodedContent(new Dictionary<string, string> { ["menuDto.id"] = subMenu.ToString(), ["menuDto.title"] = "Ekip", ["menuDto.parentId"] = services.ToString(), ["menuDto.order"] = "2", ["menuDto.status"] = "1" }));
+            Assert.False((await Get(admin, "/publish/syncmenu?id=" + services))["status"]!.GetValue<bool>());
+            Assert.Equal("Danışmanlık", (await Get(prodAdmin, "/menu/getall?parentId=" + services))["data"]!.AsArray().Single()!["title"]!.GetValue<string>());
 
             var setting = await NewSetting(admin, "doğrudan");
             await Get(admin, "/publish/syncsetting?id=" + setting);

@@ -158,7 +158,10 @@ namespace Dashboard.Backend.BLL.Services
                 {
                     await connection.OpenAsync();
                 }
+                // One transaction per script: a statement that fails undoes the ones before it.
+                await using var transaction = await connection.BeginTransactionAsync();
                 await using var command = connection.CreateCommand();
+                command.Transaction = transaction;
                 command.CommandText = SqlServerToSqliteInterceptor.Rewrite(script.ToString());
                 foreach (var (name, value) in script.Parameters)
                 {
@@ -168,6 +171,7 @@ namespace Dashboard.Backend.BLL.Services
                     command.Parameters.Add(parameter);
                 }
                 await command.ExecuteNonQueryAsync();
+                await transaction.CommitAsync();
                 return new ServiceResult<bool> { Success = true, Data = true };
             }
             catch (Exception ex)
