@@ -593,7 +593,6 @@ namespace Dashboard.Backend.Controllers
 
             GenericResponse<PageComponentResponse> response = new GenericResponse<PageComponentResponse>();
 
-            // ✅ KULLANICI ID'Sİ TOKEN'DAN OKUNUYOR
             var tokenUserResult = await _authManager.GetUserIdFromTokenAsync(Request);
             if (tokenUserResult == null || !tokenUserResult.success)
             {
@@ -1182,7 +1181,7 @@ namespace Dashboard.Backend.Controllers
                 if (component.PComponent == null)
                 {
                     Component comDetail = _componentRepository.GetDetail(component.PCOM_ComponentID);
-                    ComponentType comType = _componentTypeRepository.Get(x => (int?)x.CMT_ID == (int?)comDetail.COM_TypeID);
+                    ComponentType comType = _componentTypeRepository.Get(x => x.CMT_ID == comDetail.COM_TypeID);
                     Component comp = _componentRepository.GetDetail(component.PCOM_ComponentID);
                     component.PComponent = new Component()
                     {

@@ -132,7 +132,7 @@ namespace Dashboard.Backend.Controllers
                     DbContentFilter = DbContent.Where(t => t.PAG_Status == 1 && t.PAG_TypeID == typeid && t.PAG_PublishStatus == 0).ToList();
                 }
 
-                confirmedPagesString = confirmedPagesString = DbContentFilter.Select(t => $"{t.PAG_ID}|{t.PAG_Title}").ToList();
+                confirmedPagesString = DbContentFilter.Select(t => $"{t.PAG_ID}|{t.PAG_Title}").ToList();
 
                 response.data = confirmedPagesString;
                 response.success = true;
@@ -1006,9 +1006,7 @@ namespace Dashboard.Backend.Controllers
 
                     while (subpagelist.Count() > 0)
                     {
-                        var ssll = subpagelist.First().PAG_ID;
-
-                        await Delete(ssll, true);
+                        await Delete(subpagelist.First().PAG_ID, true);
 
                         subpagelist.Remove(subpagelist.First());
                     }

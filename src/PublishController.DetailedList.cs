@@ -1,5 +1,6 @@
 using System.IO.Compression;
 using AutoMapper;
+using Dashboard.Backend.BLL.Constant;
 using Dashboard.Backend.BLL.DTO;
 using Dashboard.Backend.BLL.DTO.Request;
 using Dashboard.Backend.BLL.DTO.Request.Publish;
@@ -15,8 +16,7 @@ namespace Dashboard.Backend.Controllers;
 public partial class PublishController : ControllerBase
 {
     /// <summary>
-    /// These values are compared with stored PACK_Type and type integers, so they must not be
-    /// renumbered.
+    /// What an admin notification mail (SendAdminNotificationForPublish) is about.
     /// </summary>
     private enum PublishType
     {
@@ -124,11 +124,11 @@ public partial class PublishController : ControllerBase
                         .ToList();
                 }
 
-                // page_approved is true only when a Menu-type package with status 1 exists for the
+                // page_approved is true only when a page package with status 1 exists for the
                 // page. If this lookup fails, every page reads false.
                 var requestByPageId = await _publishService.GetPackageListByStatusAndPageIdsAsync(1, pageIds);
                 var pendingPageIds = requestByPageId.Success
-                    ? requestByPageId.Data.Where(x => x.PACK_Type == (int)PublishType.Menu && x.PACK_PageID.HasValue).Select(x => x.PACK_PageID!.Value).ToHashSet()
+                    ? requestByPageId.Data.Where(x => x.PACK_Type == PackTypes.Page && x.PACK_PageID.HasValue).Select(x => x.PACK_PageID!.Value).ToHashSet()
                     : new HashSet<int>();
 
                 var pagePathById = pageIds.ToDictionary(id => id, id =>
@@ -162,7 +162,7 @@ public partial class PublishController : ControllerBase
 
             // Alt sayfa paketleri için üst menü (MNU_ParentID zinciri) yolu
             var subPages = responseData.objects
-                .Where(x => x.type == (int)PublishType.File && x.objectid > 0)
+                .Where(x => x.type == PackTypes.Menu && x.objectid > 0)
                 .ToList();
 
             if (subPages.Count > 0)

@@ -460,7 +460,7 @@ public partial class PublishController : ControllerBase
         {
             if ((await _publishService.GetPageByIdAsync(model.parentId.Value)).Data == null)
             {
-                result.error = $"Üst sayfası onaylanmayan bir sayfa yayına alınamaz, önce üst sayfasını onaylayınız!";
+                result.error = BLL.Constant.Messages.PublishNotConfirmedParent;
                 return result;
             }
         }

@@ -134,7 +134,7 @@ namespace Dashboard.Backend.Controllers
             };
 
             // EntityType=1 (Page) ise snapshot'tan alanları çıkar
-            if (version.VRS_EntityType == 1)
+            if (version.VRS_EntityType == (int)VersionObjectType.Page)
             {
                 // A snapshot that will not deserialize does not fail the request. The error is
                 // logged, Fields stays unset and RawObject is still returned, so the detail view
