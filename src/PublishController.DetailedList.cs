@@ -126,9 +126,9 @@ public partial class PublishController : ControllerBase
 
                 // page_approved is true only when a page package with status 1 exists for the
                 // page. If this lookup fails, every page reads false.
-                var requestByPageId = await _publishService.GetPackageListByStatusAndPageIdsAsync(1, pageIds);
-                var pendingPageIds = requestByPageId.Success
-                    ? requestByPageId.Data.Where(x => x.PACK_Type == PackTypes.Page && x.PACK_PageID.HasValue).Select(x => x.PACK_PageID!.Value).ToHashSet()
+                var approvedPackages = await _publishService.GetPackageListByStatusAndPageIdsAsync(1, pageIds);
+                var approvedPageIds = approvedPackages.Success
+                    ? approvedPackages.Data.Where(x => x.PACK_Type == PackTypes.Page && x.PACK_PageID.HasValue).Select(x => x.PACK_PageID!.Value).ToHashSet()
                     : new HashSet<int>();
 
                 var pagePathById = pageIds.ToDictionary(id => id, id =>
@@ -156,7 +156,7 @@ public partial class PublishController : ControllerBase
                     // Null when the page itself was not found.
                     vm.page_title = pageInfos.TryGetValue(vm.pageid!.Value, out var pageInfo) ? pageInfo.PAG_Title : null;
                     vm.page_path = pagePathById[vm.pageid!.Value];
-                    vm.page_approved = pendingPageIds.Contains(vm.pageid!.Value);
+                    vm.page_approved = approvedPageIds.Contains(vm.pageid!.Value);
                 }
             }
 
