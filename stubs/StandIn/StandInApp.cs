@@ -40,7 +40,7 @@ namespace Stubs
                 return new { success };
             });
 
-            IResult Site(HttpRequest request, bool allowed)
+            IResult ClearCache(HttpRequest request, bool allowed)
             {
                 siteCalls.Enqueue($"{request.Method} {request.Path}{request.QueryString}");
                 return allowed
@@ -56,11 +56,11 @@ namespace Stubs
 
             foreach (var path in new[] { "/cache/clear", "/cache/clear-page-cache" })
             {
-                app.MapGet(path, (HttpRequest request) => Site(request, request.Query["token"] == config["Site:CacheToken"] || BasicAuth(request)));
+                app.MapGet(path, (HttpRequest request) => ClearCache(request, request.Query["token"] == config["Site:CacheToken"] || BasicAuth(request)));
             }
             foreach (var path in new[] { "/api/clear-cache", "/clear-cache" })
             {
-                app.MapMethods(path, new[] { "GET", "POST" }, (HttpRequest request) => Site(request, request.Query["secret"] == config["Site:FeSecret"] || BasicAuth(request)));
+                app.MapMethods(path, new[] { "GET", "POST" }, (HttpRequest request) => ClearCache(request, request.Query["secret"] == config["Site:FeSecret"] || BasicAuth(request)));
             }
             app.MapGet("/site/calls", () => siteCalls.ToArray());
 

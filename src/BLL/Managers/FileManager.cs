@@ -52,6 +52,7 @@ namespace Dashboard.Backend.BLL.Managers
             var slugPath = FolderPathHelper.BuildSlugPath(_fileTypeService, folder);
             var inFolder = _fileService.GetListByTypeId(folder.FLT_ID).Data;
             var results = new List<object>();
+            var uploaded = 0;
             foreach (var posted in vm.Files)
             {
                 var ext = Path.GetExtension(posted.FileName);
@@ -90,9 +91,9 @@ namespace Dashboard.Backend.BLL.Managers
                 }
                 _logService.AddLog(userId.ToString(), "FL_FILE", existing == null ? "UPLOAD" : "REPLACE", file.FL_ID, true, LogType.File, GenericHelper.GetIPAddress(request), null, file);
                 results.Add(new { fileName = posted.FileName, success = true, id = file.FL_ID, link = file.FL_Link });
+                uploaded++;
             }
 
-            var uploaded = results.Count(r => ((dynamic)r).success);
             return new GenericResponse<object>
             {
                 success = uploaded > 0,

@@ -15,8 +15,6 @@ namespace Dashboard.Backend.BLL.Managers
 {
     public class RollbackManager : IRollbackManager
     {
-        /// <summary>VRS_Source of the version that records a rollback.</summary>
-
         private readonly DashboardContext _context;
         private readonly IVersionService _versionService;
         private readonly IPageService _pageService;

@@ -12,8 +12,6 @@ namespace Dashboard.Backend.BLL.Services
 {
     public class VersionService : EfEntityRepository<VRSVersion>, IVersionService
     {
-        public const int PageEntityType = 1;
-
         public Task<ServiceResult<VRSVersion>> CreateVersionAsync(VersionObjectType objectType, int objectId, VersionAction actionType, int createdById, string? note)
         {
             return CreateVersionAsync((int)objectType, objectId, (int)actionType, createdById, note, null);

@@ -12,7 +12,7 @@ namespace Dashboard.Backend.DAL.Entity
         public int VRS_EntityType { get; set; }
         public int VRS_EntityID { get; set; }
         public int VRS_Version { get; set; }
-        /// <summary>What made the snapshot: 0 an edit here, 1 a publish.</summary>
+        /// <summary>What made the snapshot (VersionAction).</summary>
         public int VRS_Source { get; set; }
         public string? VRS_Label { get; set; }
         public string? VRS_Note { get; set; }

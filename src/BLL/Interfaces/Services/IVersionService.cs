@@ -7,8 +7,8 @@ namespace Dashboard.Backend.BLL.Interfaces.Services
     {
         /// <summary>
         /// Stores the next version of a page: a snapshot of it with its containers and components.
-        /// operation is the entity type (1: page), pcomId the source (0: an edit here, 1: a
-        /// publish), reason the note and tag the label.
+        /// operation is the entity type (VersionObjectType), pcomId the source (VersionAction),
+        /// reason the note and tag the label.
         /// </summary>
         Task<ServiceResult<VRSVersion>> CreateVersionAsync(int operation, int pageId, int pcomId, int userId, string? reason, string? tag);
         Task<ServiceResult<VRSVersion>> CreateVersionAsync(VersionObjectType objectType, int objectId, VersionAction actionType, int createdById, string? note);

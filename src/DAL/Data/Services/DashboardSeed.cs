@@ -1,3 +1,4 @@
+using Dashboard.Backend.BLL.Security;
 using Dashboard.Backend.BLL.Security.Hashing;
 using Dashboard.Backend.DAL.Entity;
 
@@ -37,7 +38,7 @@ namespace Dashboard.Backend.DAL.Data.Services
             context.Components.Add(new Component { COM_Name = "Çoklu Dosya Öğesi", COM_Slug = "multiple_file_item", COM_TypeID = 13, COM_Status = 1, COM_CreateDate = DateTime.Now });
             // Folder 1 is the main folder of the multiple-file groups' page folders.
             context.FileTypes.Add(new FileType { FLT_ID = 1, FLT_Name = "Sayfa Dosyaları" });
-            context.OperationClaims.AddRange(PermissionIds.Select(id => new OperationClaim { OC_ID = id, OC_Name = "Permissions:" + id }));
+            context.OperationClaims.AddRange(PermissionIds.Select(id => new OperationClaim { OC_ID = id, OC_Name = PermissionPolicyProvider.PolicyPrefix + id }));
             var roles = new[] { new Role { ROL_Name = "SystemAdmin" }, new Role { ROL_Name = "Admin" } };
             foreach (var role in roles)
             {
